@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Outcome of an adventure run.
+/// </summary>
+public enum AdventureResult
+{
+    PartyDestroyed,
+    PartyExited,
+    Completed
+}

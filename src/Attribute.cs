@@ -1,0 +1,15 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public enum Attribute
+{
+    Strength,
+    Endurance,
+    Agility,
+    Speed,
+    Intelligence,
+    Will,
+
+    Count
+}

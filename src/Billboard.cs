@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class Billboard : MonoBehaviour
+{
+    void LateUpdate()
+    {
+        // Runs in LateUpdate, after the camera has moved this frame, so the sprite follows its
+        // rotation.
+        transform.rotation = Camera.mainCamera.transform.rotation;
+    }
+}

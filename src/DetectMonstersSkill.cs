@@ -1,0 +1,38 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class DetectMonstersSkill : Skill {
+
+	public int Duration = 50;
+	public int DurationPerLevel = 50;
+
+	public override void Execute(BattleManager manager, int skillLevel, Creature executor, List<Creature> targets) {
+		base.Execute(manager, skillLevel, executor, targets);
+		// Duration scales with level only; DurationPerLevel is not read here, so level 0 yields
+		// zero duration. Example: level 2 gives 100.
+		int duration = Duration * skillLevel;
+		
+		foreach (Creature target in targets) { 
+			target.AddBuff( new Buff {
+				Duration = duration,
+				OnApply = (b,c) => {
+					TurnManager turnManager = GameObject.Find ("AdventureManager").GetComponent<TurnManager>();
+					Player player = turnManager.Player;
+					MapUI playerMap = player.GetComponent<MapUI>();
+					
+					playerMap.ShowMonsters = true;
+				},
+				OnEnd = (b,c) => { 
+					MessageLog.AddMessage( "Detect Monsters has ended." );
+					TurnManager turnManager = GameObject.Find ("AdventureManager").GetComponent<TurnManager>();
+					Player player = turnManager.Player;
+					MapUI playerMap = player.GetComponent<MapUI>();
+					
+					playerMap.ShowMonsters = false;
+				},
+				OnUpdate = (b,c) => {}
+			});
+		}
+	}
+	
+}

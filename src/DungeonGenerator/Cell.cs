@@ -1,0 +1,51 @@
+using UnityEngine;
+
+namespace DungeonGenerator
+{
+    public struct CornerWall
+    {
+        public Point Location;
+        /// <summary>
+        /// Corner is a plain integer whose meaning is set by its users.
+        /// </summary>
+        public int Corner;
+    }
+    /// <summary>
+    /// Declared clockwise from North, so order matters to any arithmetic on values.
+    /// </summary>
+    public enum Direction
+    {
+        North,
+        East,
+        South,
+        West
+    }
+    public struct LockedDoor
+    {
+        /// <summary>
+        /// A door spans the two points P0 and P1.
+        /// </summary>
+        public Point P0;
+        public Point P1;
+        public Point Key;
+        public int Trigger;
+        public bool WallSwitch;
+        /// <summary>
+        /// Used together with WallSwitch.
+        /// </summary>
+        public Direction WallOrientation;
+    }
+    public struct SpecialCell
+    {
+        public Point Location;
+        public Direction Orientation;
+        public int Quality;
+        public SpecialCellType Type;
+    }
+    public struct Wall
+    {
+        public Point Location;
+        public Direction Orientation;
+        public bool Door;
+    }
+}

@@ -1,0 +1,16 @@
+public enum EquipmentSlots
+{
+    Head,
+    Torso,
+    Hands,
+    Feet,
+
+    MainHand,
+    OffHand,
+
+    Accessory,
+    /// <summary>
+    /// Count is the number of equipment slots.
+    /// </summary>
+    Count,
+}

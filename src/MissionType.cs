@@ -1,0 +1,13 @@
+using UnityEngine;
+
+/// <summary>
+/// Goal of a dungeon mission.
+/// </summary>
+public enum MissionType
+{
+    Clear,
+    FindExit,
+    FindTreasure,
+    FindArtifact,
+    KillCreature,
+}
