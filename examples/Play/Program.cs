@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+/// <summary>
+/// Plays the engine's part for the game's scripts: builds the scenes, runs the frame loop and
+/// turns typed commands, one a line, into input. After each command it prints what the GUI drew
+/// and the new log lines.
+/// </summary>
+public static class Play
+{
+	public static void Main()
+	{
+		Start();
+		Run(Console.In, Console.Out);
+	}
+
+	/// <summary>Registers the scenes and loads the first one.</summary>
+	public static void Start()
+	{
+		Host.SceneBuilder = Scenes.Build;
+		Host.LoadLevel("MainMenu");
+	}
+
+	public static void Run(TextReader input, TextWriter output)
+	{
+		output.WriteLine("Commands: click TEXT | click X Y | rclick X Y | key NAME | tap OBJECT | frames N | quit");
+		Step(1, output);
+		string line;
+		while ((line = input.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line.Length == 0) continue;
+			if (line == "quit") break;
+			try
+			{
+				Step(Command(line), output);
+			}
+			catch (Exception e)
+			{
+				output.WriteLine("! " + e.Message);
+			}
+		}
+	}
+
+	/// <summary>Feeds one command's input and returns the number of frames to run.</summary>
+	public static int Command(string line)
+	{
+		string[] w = line.Split(' ', 2);
+		string arg = w.Length > 1 ? w[1].Trim() : string.Empty;
+		float[] xy = arg.Split(' ').Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : float.NaN).ToArray();
+		switch (w[0])
+		{
+		case "click":
+		case "rclick":
+			int button = w[0] == "click" ? 0 : 1;
+			if (xy.Length == 2 && !float.IsNaN(xy[0]) && !float.IsNaN(xy[1]))
+			{
+				Host.Click(xy[0], xy[1], button);
+				return 1;
+			}
+			GUI.Drawn c = Host.Drawn.LastOrDefault(d => d.Kind == "Button" && string.Equals(d.Text, arg, StringComparison.OrdinalIgnoreCase))
+				?? Host.Drawn.LastOrDefault(d => string.Equals(d.Text, arg, StringComparison.OrdinalIgnoreCase))
+				?? throw new ArgumentException("nothing on screen reads \"" + arg + "\"");
+			Host.Click(c.Rect.center.x, c.Rect.center.y, button);
+			return 1;
+		case "key":
+			Host.Key((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+			return 1;
+		case "tap":
+			GameObject go = GameObject.Find(arg) ?? throw new ArgumentException("no object " + arg);
+			if (!Host.Send(go, "OnMouseUpAsButton")) throw new ArgumentException(arg + " takes no taps");
+			return 1;
+		case "frames":
+			return int.Parse(arg);
+		default:
+			throw new ArgumentException("unknown command " + w[0]);
+		}
+	}
+
+	static void Step(int frames, TextWriter output)
+	{
+		int logged = Host.Log.Count;
+		for (int i = 0; i < frames; i++) Host.Frame();
+		output.WriteLine("--- screen");
+		foreach (GUI.Drawn d in Host.Drawn) output.WriteLine(d);
+		if (Host.Drawn.Count == 0) output.WriteLine("(nothing drawn)");
+		foreach (string l in Host.Log.Skip(logged)) output.WriteLine("log: " + l);
+	}
+}
