@@ -27,7 +27,7 @@ public class ArtifactPillar : AdventureDialog
 			// mission.
 			MissionManager mm = GameObject.Find("AdventureManager").GetComponent<MissionManager>();
 			mm.FoundArtifact();
-			Game.Inventory.Add(ItemGenerator.Instantiate(Artifact));
+			Game.Inventory.Add(ItemGenerator.Instantiate<Item>(Artifact));
 			MessageLog.AddMessage("Found an Artifact", Color.yellow);
 			Object.DestroyObject (gameObject);
 		}

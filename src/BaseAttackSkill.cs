@@ -75,7 +75,7 @@ public class BaseAttackSkill : Skill {
 		
 		if (result == AttackResult.Hit) {
 			int damage = CalculateDamage(executor, attackModifier, target, defenseModifier);
-			manager.AddEvent(new BattleEventDamage(executor, target, damage, damageType));
+			manager.AddEvent(new BattleEventDamage(executor, target, damage, damageType), 0);
 			SpawnAction(manager, executor, hitAction.transform, target);
 			
 			// Only targets with a scene object get the hit flash; the object is expected to carry
@@ -85,7 +85,7 @@ public class BaseAttackSkill : Skill {
 				mc.Flash(0.2f, 0.1f);
 			}
 		} else {
-			manager.AddEvent(new BattleEventMiss(executor, target));
+			manager.AddEvent(new BattleEventMiss(executor, target), 0);
 			SpawnAction(manager, executor, missAction.transform, target);
 		}
 	}

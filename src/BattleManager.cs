@@ -448,18 +448,18 @@ public class BattleManager : MonoBehaviour {
 					m_selectedTargets = new List<Creature>(EnemyParty.LivingMembers);
 					m_selectedTargets.AddRange(PlayerParty.LivingMembers);
 					m_phase = BattlePhases.EnqueueAction;
-				} else if ((m_selectedSkill.Targeting & SkillTargetingMode.Random) != SkillTargetingMode.Invalid) {
+				} else if ((m_selectedSkill.Targeting & SkillTargetingMode.Random) != SkillTargetingMode.Self) {
 					// Determine if this is targetted at friends or enemies
-					var target = ((m_selectedSkill.Targeting & SkillTargetingMode.Friend) != SkillTargetingMode.Invalid 
+					var target = ((m_selectedSkill.Targeting & SkillTargetingMode.Friend) != SkillTargetingMode.Self 
 					              ? EnemyParty : PlayerParty);
 					m_selectedTargets = new List<Creature>();
 					// This needs at least one living member in the chosen party.
 					m_selectedTargets.Add(RandomEx.FromArray(target.LivingMembers));
 
 					m_phase = BattlePhases.EnqueueAction;
-				} else if ((m_selectedSkill.Targeting & SkillTargetingMode.All) != SkillTargetingMode.Invalid) {
+				} else if ((m_selectedSkill.Targeting & SkillTargetingMode.All) != SkillTargetingMode.Self) {
 					// Determine if this is targetted at friends or enemies
-					var target = ((m_selectedSkill.Targeting & SkillTargetingMode.Friend) != SkillTargetingMode.Invalid 
+					var target = ((m_selectedSkill.Targeting & SkillTargetingMode.Friend) != SkillTargetingMode.Self 
 					              ? EnemyParty : PlayerParty);
 					m_selectedTargets = new List<Creature>(target.LivingMembers);
 
@@ -700,7 +700,7 @@ public class BattleManager : MonoBehaviour {
 		m_selectedTargets.Add(selected);
 
 		// If targeting everyone, skip extra selection
-		if ((m_selectedSkill.Targeting & SkillTargetingMode.All) == SkillTargetingMode.Invalid) {
+		if ((m_selectedSkill.Targeting & SkillTargetingMode.All) == SkillTargetingMode.Self) {
 			m_userTargetSelected = true;
 		}
 	}

@@ -42,7 +42,7 @@ public class CharacterClass : ScriptableObject
         c.BaseStats.MaxMP += LevelUpBonus.MaxMP;
 
         // attribute boosts
-        for (int i = 0; i < (int)Attribute.NUM_ATTRIBUTES; ++i)
+        for (int i = 0; i < (int)Attribute.Count; ++i)
         {
             Attribute attr = (Attribute)i;
             int increase;

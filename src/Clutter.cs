@@ -59,11 +59,11 @@ public class Clutter : ClickableObject
 			Item item;
 			if(itemsAboveMinLevel.Count() > 0)
 			{
-				item = ItemGenerator.Instantiate(RandomEx.FromArray(itemsAboveMinLevel));
+				item = ItemGenerator.Instantiate<Item>(RandomEx.FromArray(itemsAboveMinLevel));
 			}
 			else //if all the items are above the min level, just pick the first one (should be the weakest)
 			{
-				item = ItemGenerator.Instantiate(Items[0]);
+				item = ItemGenerator.Instantiate<Item>(Items[0]);
 			}
 
 			m_items.Items.Add(item);
@@ -74,7 +74,7 @@ public class Clutter : ClickableObject
 
 	void OnMouseUpAsButton()
 	{
-		if(m_turnManager.Mode == TurnManager.TurnMode.Party && ! m_turnManager.Paused)
+		if(m_turnManager.Mode == TurnManager.TurnModes.Adventure && ! m_turnManager.Paused)
 		{
 			Transform player = GameObject.FindWithTag ("Player").GetComponent<Transform>();
 			Vector3 playerPos = player.position;

@@ -27,7 +27,7 @@ public class CreatureAttributes
             case Attribute.Intelligence: return Intelligence;
             case Attribute.Will: return Will;
         }
-        // Throws on any value outside the six attributes, NUM_ATTRIBUTES included.
+        // Throws on any value outside the six attributes, Count included.
         throw new Exception("Unknown attribute " + attr.ToString());
     }
 
@@ -48,8 +48,8 @@ public class CreatureAttributes
     public static CreatureAttributes operator +(CreatureAttributes l, CreatureAttributes r)
     {
         var res = new CreatureAttributes();
-        // Relies on Attribute values running from 0 up to NUM_ATTRIBUTES with no gaps.
-        for (int i = 0; i < (int)Attribute.NUM_ATTRIBUTES; ++i)
+        // Relies on Attribute values running from 0 up to Count with no gaps.
+        for (int i = 0; i < (int)Attribute.Count; ++i)
         {
             var a = (Attribute)i;
             res.SetAttribute(a, l.GetAttribute(a) + r.GetAttribute(a));
@@ -60,7 +60,7 @@ public class CreatureAttributes
     public static CreatureAttributes operator -(CreatureAttributes l, CreatureAttributes r)
     {
         var res = new CreatureAttributes();
-        for (int i = 0; i < (int)Attribute.NUM_ATTRIBUTES; ++i)
+        for (int i = 0; i < (int)Attribute.Count; ++i)
         {
             var a = (Attribute)i;
             res.SetAttribute(a, l.GetAttribute(a) - r.GetAttribute(a));
@@ -71,7 +71,7 @@ public class CreatureAttributes
     public static CreatureAttributes operator *(CreatureAttributes l, float scale)
     {
         var res = new CreatureAttributes();
-        for (int i = 0; i < (int)Attribute.NUM_ATTRIBUTES; ++i)
+        for (int i = 0; i < (int)Attribute.Count; ++i)
         {
             var a = (Attribute)i;
             // Rounds to the nearest int: 5 * 1.5 = 7.5 gives 8, while Unity rounds exact halves to

@@ -17,7 +17,7 @@ public class DetectMonstersSkill : Skill {
 				Duration = duration,
 				OnApply = (b,c) => {
 					TurnManager turnManager = GameObject.Find ("AdventureManager").GetComponent<TurnManager>();
-					Player player = turnManager.Player;
+					Transform player = turnManager.Player;
 					MapUI playerMap = player.GetComponent<MapUI>();
 					
 					playerMap.ShowMonsters = true;
@@ -25,7 +25,7 @@ public class DetectMonstersSkill : Skill {
 				OnEnd = (b,c) => { 
 					MessageLog.AddMessage( "Detect Monsters has ended." );
 					TurnManager turnManager = GameObject.Find ("AdventureManager").GetComponent<TurnManager>();
-					Player player = turnManager.Player;
+					Transform player = turnManager.Player;
 					MapUI playerMap = player.GetComponent<MapUI>();
 					
 					playerMap.ShowMonsters = false;

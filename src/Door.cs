@@ -55,7 +55,7 @@ public class Door : ClickableObject
 
 	void OnMouseUpAsButton()
 	{
-		if(m_turnManager.Mode == TurnManager.TurnMode.Party && ! m_turnManager.Paused)
+		if(m_turnManager.Mode == TurnManager.TurnModes.Adventure && ! m_turnManager.Paused)
 		{
 			Transform player = GameObject.FindWithTag ("Player").GetComponent<Transform>();
 			Vector3 playerPos = player.position;

@@ -1243,7 +1243,7 @@ public class Dungeon : MonoBehaviour
             // the back row. With an odd total, the back row is centered, and so is a lone monster.
             // SingleRow holds for parties of at most two.
             BattlePosition position2 = i % 2 == 0 ? BattlePosition.Left: BattlePosition.Right;
-            BattleRow row = (i < 2 ? BattleRow.Front : BattleRow.Back);
+            BattleRow row = (i < 2 ? BattleRow.Front : BattleRow.Rear);
 
             if ((slots & 1) == 1)
             {

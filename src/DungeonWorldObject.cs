@@ -150,7 +150,7 @@ public class DungeonWorldObject : WorldObject {
             m_interactingLevel = party.Party.ActiveMembers.Sum( c => c.Level ) / 4;
 
         WorldUI ui = GameObject.Find( "WorldUI" ).GetComponent<WorldUI>();
-        Transform obj = Instantiate( ui.WorldObjectUI ) as Transform;
+        Transform obj = UnityEngine.Object.Instantiate( ui.WorldObjectUI ) as Transform;
         WorldObjectUI info = obj.GetComponent<WorldObjectUI>();
         info.WorldObject = this;
         if (Cleared) {
@@ -238,7 +238,7 @@ public class DungeonWorldObject : WorldObject {
                 Game.World.RemoveObject( this );
             }
         } else {
-            if (result == AdventureResult.Defeated) {
+            if (result == AdventureResult.PartyDestroyed) {
                 // A defeated party is removed from the world, yet the dungeon state is still kept
                 // for the next visitor.
                 Game.World.DestroyParty( party );

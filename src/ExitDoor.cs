@@ -23,7 +23,7 @@ public class ExitDoor : InteractiveObject
 	void OnMouseUpAsButton()
 	{
 		// Acts only in the party's turn, and while no dialog is already open.
-		if(! Active && m_turnManager.Mode == TurnManager.TurnMode.Party && ! m_turnManager.Paused)
+		if(! Active && m_turnManager.Mode == TurnManager.TurnModes.Adventure && ! m_turnManager.Paused)
 		{
 			Transform player = GameObject.FindWithTag ("Player").GetComponent<Transform>();
 			Vector3 playerPos = player.position;

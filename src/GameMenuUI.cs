@@ -17,7 +17,7 @@ public class GameMenuUI : MonoBehaviour
             GameUI.CreateButtonInfo("Load",GameUI.IconTypes.Load,KeyCode.None),
             GameUI.CreateButtonInfo("Save",GameUI.IconTypes.Save,KeyCode.None),
             GameUI.CreateButtonInfo("Bug",GameUI.IconTypes.Bug,KeyCode.None),
-            GameUI.CreateButtonInfo("Ok",GameUI.IconTypes.Ok,KeyCode.Escape, KeyCode.Return),
+            GameUI.CreateButtonInfo("Ok",GameUI.IconTypes.Ok,new KeyCode[] { KeyCode.Escape, KeyCode.Return }),
         };
     }
 

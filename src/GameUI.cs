@@ -468,7 +468,7 @@ public class GameUI : MonoBehaviour
 		{
 			GUI.color = Instance.PortraitActiveTintBG;
 		}
-		else if( c.Status != Character.StatusType.Normal )
+		else if( c.Status != CreatureStatus.Alive )
 		{
 			GUI.color = Instance.PortraitDeadTintBG;
 		}
@@ -495,7 +495,7 @@ public class GameUI : MonoBehaviour
 		
 		// A non-Normal status or an unselectable profile overrides any hover or active foreground
 		// tint.
-		if( c.Status != Character.StatusType.Normal || !selectable )
+		if( c.Status != CreatureStatus.Alive || !selectable )
 		{
 			GUI.color = Instance.PortraitDeadTintFG;
 		}

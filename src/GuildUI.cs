@@ -63,7 +63,7 @@ public class GuildUI
 
 			if (m_mode == UIMode.Default)
 			{								
-				if (GameUI.DrawProfile(c, x, y, IsPartyEditable ? GameUI.ProfileButtonMode.Both : GameUI.ProfileButtonMode.Mid))
+				if (GameUI.DrawProfile(c, x, y, IsPartyEditable ? GameUI.ProfileButtonMode.Both : GameUI.ProfileButtonMode.Normal))
 				{
 					// Modify party
 					m_mode = UIMode.ModifyParty;
@@ -74,7 +74,7 @@ public class GuildUI
 			{
 				if (m_mode == UIMode.ModifyParty)
 				{			
-					if (GameUI.DrawProfile(c, x, y, IsPartyEditable ? GameUI.ProfileButtonMode.Both : GameUI.ProfileButtonMode.Mid))
+					if (GameUI.DrawProfile(c, x, y, IsPartyEditable ? GameUI.ProfileButtonMode.Both : GameUI.ProfileButtonMode.Normal))
 					{
 						if (m_selectedPartyIndex != -1)
 						{

@@ -6,7 +6,7 @@ public class LightSkill : Skill {
 	public override void Execute(BattleManager manager, int skillLevel, Creature executor, List<Creature> targets) {
 		base.Execute(manager, skillLevel, executor, targets);
 		TurnManager turnManager = GameObject.Find ("AdventureManager").GetComponent<TurnManager>();
-		Player player = turnManager.Player;
+		Transform player = turnManager.Player;
 		Light pLight = player.transform.FindChild("Light").light;
 		// Example: level 5 adds 3 + 2 = 5 range for 350 turns of buff duration.
 		int range = 3 + skillLevel / 2;
@@ -20,7 +20,7 @@ public class LightSkill : Skill {
 				Duration = duration,
 				OnEnd = (b,c) => {
                     TurnManager TurnManagerInstance = GameObject.Find("AdventureManager").GetComponent<TurnManager>();
-					Player Player = TurnManagerInstance.Player;
+					Transform Player = TurnManagerInstance.Player;
 					Light PlayerLight = Player.transform.FindChild("Light").light;
 					PlayerLight.range -= range;
 					MessageLog.AddMessage( "Light is extinguished");

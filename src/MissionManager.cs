@@ -64,7 +64,7 @@ public class MissionManager : MonoBehaviour
 	public void ExitDungeon(MonoBehaviour exitPoint)
 	{
 		// Leaving before the mission is complete counts as quitting.
-		m_turnManager.EndAdventure(m_missionComplete ? AdventureResult.Completed : AdventureResult.Quit);
+		m_turnManager.EndAdventure(m_missionComplete ? AdventureResult.Completed : AdventureResult.PartyExited);
 	}
 
 	public void FoundArtifact()

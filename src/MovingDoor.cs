@@ -75,7 +75,7 @@ public class MovingDoor : ClickableObject
 
 	void OnMouseUpAsButton()
 	{
-		if (m_turnManager.Mode == GameModes.Adventure && !m_turnManager.Paused)
+		if (m_turnManager.Mode == TurnManager.TurnModes.Adventure && !m_turnManager.Paused)
 		{
 			if (RemoteSwitch)
 			{

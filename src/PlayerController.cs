@@ -64,7 +64,7 @@ public class PlayerController : MonoBehaviour
 		{
 			return;
 		}
-		if (m_turnManager.Mode != GameModes.Adventure)
+		if (m_turnManager.Mode != TurnManager.TurnModes.Adventure)
 		{
 			// Outside Adventure mode, queued input is dropped so it does not run when play
 			// resumes.

@@ -65,12 +65,12 @@ public class PlayerHud : MonoBehaviour
     Buttons = new ButtonInfo[]{
       GameUI.CreateButtonInfo ("Pass", GameUI.IconTypes.Hourglass, KeyCode.Space),
             GameUI.CreateButtonInfo ("Left", GameUI.IconTypes.Left, new KeyCode[]{ KeyCode.A }),
-            GameUI.CreateButtonInfo ("LeftTurn", GameUI.IconTypes.LeftTurn, KeyCode.LeftArrow, KeyCode.Q),
-            GameUI.CreateButtonInfo ("Up", GameUI.IconTypes.Up, KeyCode.UpArrow, KeyCode.W),
-            GameUI.CreateButtonInfo ("RightTurn", GameUI.IconTypes.RightTurn, KeyCode.RightArrow, KeyCode.E),
+            GameUI.CreateButtonInfo ("LeftTurn", GameUI.IconTypes.LeftTurn, new KeyCode[]{ KeyCode.LeftArrow, KeyCode.Q }),
+            GameUI.CreateButtonInfo ("Up", GameUI.IconTypes.Up, new KeyCode[]{ KeyCode.UpArrow, KeyCode.W }),
+            GameUI.CreateButtonInfo ("RightTurn", GameUI.IconTypes.RightTurn, new KeyCode[]{ KeyCode.RightArrow, KeyCode.E }),
             GameUI.CreateButtonInfo ("Right", GameUI.IconTypes.Right, new KeyCode[]{ KeyCode.D }),
             GameUI.CreateButtonInfo ("Map", GameUI.IconTypes.Map, KeyCode.M),
-            GameUI.CreateButtonInfo ("Menu", GameUI.IconTypes.Settings),           
+            GameUI.CreateButtonInfo ("Menu", GameUI.IconTypes.Settings, KeyCode.None),           
         };
   }
 
@@ -135,7 +135,7 @@ public class PlayerHud : MonoBehaviour
       }
 
       // Even indexes sit at the left edge and odd ones at the right edge, two members per row.
-      var x = (i % 2) * (GameUI.Width - GameUI.BattleProfileWidth);
+      var x = (i % 2) * (GameUI.ScreenWidth - GameUI.BattleProfileWidth);
       var y = (GameUI.BattleProfileHeight) * row; 
       if (GameUI.DrawBattleProfile (c, x, y, enabled))
       {
@@ -151,7 +151,7 @@ public class PlayerHud : MonoBehaviour
         }
         
         // Adventure state stuffs are in the Button Display function
-        if (m_turnManager.Mode == TurnMode.Battle)
+        if (m_turnManager.Mode == TurnManager.TurnModes.Adventure)
         {
           if (Mode == PlayerHudMode.Default)
           {
@@ -239,10 +239,10 @@ public class PlayerHud : MonoBehaviour
     for (int i = Party.Members.Count; i < MaxCreatureSlots; ++i)
     {
       int row = i / 2;
-      GameUI.DrawBattleProfile (null, (i % 2) * (GameUI.Width - GameUI.BattleProfileWidth), (GameUI.BattleProfileHeight) * row, true);
+      GameUI.DrawBattleProfile (null, (i % 2) * (GameUI.ScreenWidth - GameUI.BattleProfileWidth), (GameUI.BattleProfileHeight) * row, true);
     }
 
-    if (m_turnManager.Mode == TurnMode.Battle)
+    if (m_turnManager.Mode == TurnManager.TurnModes.Adventure)
     {
       Character c = Party.ActiveMembers.Where (a => a.Active).FirstOrDefault () as Character;
       int index = Party.Members.IndexOf (c);
@@ -255,7 +255,7 @@ public class PlayerHud : MonoBehaviour
           var icons = new GameUI.IconTypes[]{ GameUI.IconTypes.Skill, GameUI.IconTypes.Item, GameUI.IconTypes.Equipment };
           // Action buttons go beside the active portrait: to its right for a left column member,
           // to its left for a right column one.
-          var x = (index % 2) * (GameUI.Width - GameUI.BattleProfileWidth);
+          var x = (index % 2) * (GameUI.ScreenWidth - GameUI.BattleProfileWidth);
           if (index % 2 == 0)
           {
             x += GameUI.BattleProfileWidth + GameUI.ButtonSpacing;
@@ -302,7 +302,7 @@ public class PlayerHud : MonoBehaviour
     
     if (Mode == PlayerHudMode.Target)
     {
-      if (GameUI.Button ((GameUI.Width - GameUI.ButtonWidth)*0.5f, GameUI.Height*0.5f + GameUI.ButtonHeight, GameUI.IconTypes.Cancel))
+      if (GameUI.Button ((GameUI.ScreenWidth - GameUI.ButtonWidth)*0.5f, GameUI.ScreenHeight*0.5f + GameUI.ButtonHeight, GameUI.IconTypes.Cancel))
       {
         OnSelectionCancel ();
       }
@@ -312,26 +312,26 @@ public class PlayerHud : MonoBehaviour
       // Outside adventure mode this hud only offers a single button that ends it through OnDone.
       if (Game.CurrentMode != GameMode.Adventure)
       {
-        if (GameUI.Button ((GameUI.Width - GameUI.ButtonWidth) * 0.5f, GameUI.Height - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Cancel))
+        if (GameUI.Button ((GameUI.ScreenWidth - GameUI.ButtonWidth) * 0.5f, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Cancel))
         {
           Mode = PlayerHudMode.Default;
           OnDone ();
         }
       }
-      else if (Game.CurrentMode == GameMode.Adventure && m_turnManager.Mode == TurnMode.Battle
+      else if (Game.CurrentMode == GameMode.Adventure && m_turnManager.Mode == TurnManager.TurnModes.Adventure
               && !m_turnManager.Paused && m_inventory.SelectedCharacter == null)
       {
 
         MapUI adventureMap = GetComponent<MapUI> ();
 
         // Centres the row of buttons along the bottom edge.
-        var x = (GameUI.Width - Buttons.Length * (GameUI.ButtonWidth + GameUI.ButtonSpacing)) * 0.5f;
-        var y = GameUI.Height - GameUI.ButtonHeight - GameUI.ButtonSpacing;
+        var x = (GameUI.ScreenWidth - Buttons.Length * (GameUI.ButtonWidth + GameUI.ButtonSpacing)) * 0.5f;
+        var y = GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing;
 
         PlayerController pc = GetComponent<PlayerController>();
         for (int i = 0; i < Buttons.Length; i++)
         {
-          if (GameUI.Button (x, y, Buttons[i]))
+          if (GameUI.Button (x, y, Buttons[i], GameUI.ButtonOptions.Normal))
           {
             switch (Buttons [i].Name)
             {

@@ -32,7 +32,7 @@ public class QuestWorldObject : WorldObject {
         base.BeginInteraction( party );
 
         WorldUI ui = GameObject.Find( "WorldUI" ).GetComponent<WorldUI>();
-        Transform obj = Instantiate( ui.WorldObjectUI ) as Transform;
+        Transform obj = UnityEngine.Object.Instantiate( ui.WorldObjectUI ) as Transform;
         WorldObjectUI info = obj.GetComponent<WorldObjectUI>();
         info.WorldObject = this;
         // Replies are handled only when a party was present; a party-less view just closes.

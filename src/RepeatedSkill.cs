@@ -22,14 +22,14 @@ public class RepeatedSkill : Skill {
 				OnEnd = (b,c) => {},
 				OnUpdate = (b,c) => { 
 					// The target list is captured, so each update re-casts on this one target.
-					manager.AddEvent(new BattleEventSkill(executor, skillTargets, Skill)); 
+					manager.AddEvent(new BattleEventSkill(executor, skillTargets, Skill), 0); 
 				}
 			});
 
 
 			// Without Delay the skill also fires immediately, before the first update.
 			if( !Delay ) {
-				manager.AddEvent(new BattleEventSkill(executor, skillTargets, Skill));
+				manager.AddEvent(new BattleEventSkill(executor, skillTargets, Skill), 0);
 			}
 		}
 	}

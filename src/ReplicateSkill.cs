@@ -21,7 +21,7 @@ public class ReplicateSkill : Skill {
 		// room the copy is skipped and nothing is spent.
 		for (int i = 0; i < MonsterCount; i++) {
 			BattleSlot slot = pc.Party.FindEmptySlot();
-			if ((slot.Position != BattleSlotPosition.None) && (slot.Row != BattleRow.None)) {
+			if ((slot.Position != BattlePosition.None) && (slot.Row != BattleRow.None)) {
 				base.Execute (manager, skillLevel, executor, targets);
 				Creature summoned = Dungeon.Instance.AddMonsterToParty(pc, monsterClass, executor.Level, slot);
 				manager.AddCreatureToBattle(summoned, false, 0);

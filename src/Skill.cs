@@ -130,8 +130,8 @@ public class Skill : ScriptableObject {
 	protected List<Creature> SelectTargets( BattleManager manager, Creature executor, SkillTargetingMode targeting, List<Creature> allTargets ) {
 		List<Creature> targets = new List<Creature>();
 
-		// Default and Friend both mean the executor alone.
-		if( targeting == SkillTargetingMode.Default || targeting == SkillTargetingMode.Friend ) {
+		// Self and Friend both mean the executor alone.
+		if( targeting == SkillTargetingMode.Self || targeting == SkillTargetingMode.Friend ) {
 			targets.Add(executor);
 		} else if( (targeting & SkillTargetingMode.All) == SkillTargetingMode.All ) {
 			foreach (Creature cc in allTargets) {

@@ -137,7 +137,7 @@ public class StoreUI : BuildingDialogUI
         {
             m_selectedStoreItem = item;
             m_selectedInventoryItem = -1;
-        }, CanBuyItem);
+        }, CanBuyItem, null);
 
         var inventoryRect = storeRect;
         inventoryRect.y = storeRect.yMax + GameUI.ButtonSpacing;
@@ -151,7 +151,7 @@ public class StoreUI : BuildingDialogUI
         {
             m_selectedStoreItem = -1;
             m_selectedInventoryItem = item;
-        }, item => true);
+        }, item => true, null);
 
         if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok))
         {
@@ -199,7 +199,7 @@ public class StoreUI : BuildingDialogUI
         }
 
         Game.World.Resources.Gold -= item.Price;
-        item = visible ? ItemGenerator.Instantiate(item) : item;
+        item = visible ? ItemGenerator.Instantiate<Item>(item) : item;
         Game.Inventory.Add(item);
 
         // After buying, the selection stays at the same index, clamped to the shortened list, and
@@ -399,7 +399,7 @@ public class TabbedStoreUI : BuildingDialogUI
         {
             m_selectedStoreItem = item;
             m_selectedInventoryItem = -1;
-        }, CanBuyItem);
+        }, CanBuyItem, null);
 
         var inventoryRect = storeRect;
         inventoryRect.y = storeRect.yMax + GameUI.ButtonSpacing;
@@ -413,7 +413,7 @@ public class TabbedStoreUI : BuildingDialogUI
         {
             m_selectedStoreItem = -1;
             m_selectedInventoryItem = item;
-        }, item => true);
+        }, item => true, null);
 
         if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok))
         {
@@ -454,7 +454,7 @@ public class TabbedStoreUI : BuildingDialogUI
         }
 
         Game.World.Resources.Gold -= item.Price;
-        item = visible ? ItemGenerator.Instantiate(item) : item;
+        item = visible ? ItemGenerator.Instantiate<Item>(item) : item;
         Game.Inventory.Add(item);
 
         if (StoreInventory.Count > 0)

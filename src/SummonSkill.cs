@@ -16,7 +16,7 @@ public class SummonSkill : Skill {
 			BattleSlot slot = pc.Party.FindEmptySlot();
 			// base.Execute runs per summon, so each successful summon also runs the base step
 			// again.
-			if ((slot.Position != BattleSlotPosition.None) && (slot.Row != BattleRow.None)) {
+			if ((slot.Position != BattlePosition.None) && (slot.Row != BattleRow.None)) {
 				base.Execute (manager, skillLevel, executor, targets);
 				Creature summoned = Dungeon.Instance.AddMonsterToParty(pc, MonsterType, executor.Level, slot);
 				manager.AddCreatureToBattle(summoned, false, 0);

@@ -172,7 +172,7 @@ public class SummonTrap : InteractiveObject
 	{
         if (!Sprung && !Disarmed)
         {
-            if (m_turnManager.Mode == GameModes.Adventure && !m_turnManager.Paused)
+            if (m_turnManager.Mode == TurnManager.TurnModes.Adventure && !m_turnManager.Paused)
             {
                 Transform player = m_turnManager.Player.transform;
                 Vector3 playerPos = player.position;

@@ -43,7 +43,7 @@ public class Switch : ClickableObject
 	
 	private void OnMouseUpAsButton()
 	{
-		if (m_turnManager.Mode == GameModes.Adventure && !m_turnManager.Paused)
+		if (m_turnManager.Mode == TurnManager.TurnModes.Adventure && !m_turnManager.Paused)
 		{
 			Transform player = GameObject.FindWithTag("Player").GetComponent<Transform>();
 			Vector3 playerPos = player.position;

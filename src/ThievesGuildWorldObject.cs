@@ -26,7 +26,7 @@ public class ThievesGuildWorldObject : WorldObject {
         base.BeginInteraction( party );
 
         WorldUI ui = GameObject.Find( "WorldUI" ).GetComponent<WorldUI>();
-        Transform obj = Instantiate( ui.WorldObjectUI ) as Transform;
+        Transform obj = UnityEngine.Object.Instantiate( ui.WorldObjectUI ) as Transform;
         WorldObjectUI objectUI = obj.GetComponent<WorldObjectUI>();
         objectUI.WorldObject = this;
         objectUI.Options = new string[] { "Cancel", "500", "1000", "2500" };

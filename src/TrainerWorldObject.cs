@@ -34,7 +34,7 @@ public class TrainerWorldObject : WorldObject {
             WorldUI worldUI = GameObject.Find( "WorldUI" ).GetComponent<WorldUI>();
             worldUI.enabled = false;
 
-            Transform uiObj = Instantiate( TrainerType.TrainerUI ) as Transform;
+            Transform uiObj = UnityEngine.Object.Instantiate( TrainerType.TrainerUI ) as Transform;
             PlayerHud hud = uiObj.GetComponent<PlayerHud>();
             hud.Party = party.Party;
             hud.Mode = PlayerHudMode.Disable;
@@ -42,7 +42,7 @@ public class TrainerWorldObject : WorldObject {
                 m_interacting = false;
                 worldUI.enabled = true;
                 // The trainer UI is destroyed here, so closing it is what ends the interaction.
-                Destroy( uiObj.gameObject );
+                UnityEngine.Object.Destroy( uiObj.gameObject );
             };
 
             TrainerUI town = uiObj.GetComponent<TrainerUI>();

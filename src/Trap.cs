@@ -73,7 +73,7 @@ public class Trap : InteractiveObject
 			c.Effects.Add(new BattleEffectAttacked() {Hit = true});
 
 			// Monsters in the party that are left below OK status are removed after a 0.5 delay.
-			if (c is Monster && c.Status != CreatureStatus.OK)
+			if (c is Monster && c.Status != CreatureStatus.Alive)
 			{
 				c.Object.GetComponent<MonsterController>().Kill(0.5f);
 			}
@@ -86,7 +86,7 @@ public class Trap : InteractiveObject
 	{		
 		if (!Sprung && !Disarmed)
 		{
-			if (m_turnManager.Mode == GameModes.Adventure && !m_turnManager.Paused)
+			if (m_turnManager.Mode == TurnManager.TurnModes.Adventure && !m_turnManager.Paused)
 			{
 				Transform player = m_turnManager.Player.transform;
 				Vector3 playerPos = player.position;

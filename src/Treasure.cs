@@ -88,7 +88,7 @@ public class Treasure : InteractiveObject
 
 	private void OnMouseUpAsButton()
 	{
-		if (m_turnManager.Mode == GameModes.Adventure && !m_turnManager.Paused && !IsOpen)
+		if (m_turnManager.Mode == TurnManager.TurnModes.Adventure && !m_turnManager.Paused && !IsOpen)
 		{
 			Transform player = GameObject.FindWithTag("Player").GetComponent<Transform>();
 			Vector3 playerPos = player.position;
@@ -100,7 +100,7 @@ public class Treasure : InteractiveObject
 				m_turnManager.UserActed();
 				Debug.Log("Chest Opened " + transform.position);
 				SetState(true);
-                m_turnManager.ShowReward("Treasure!", m_resources, m_items.Items);
+                m_turnManager.ShowReward("Treasure!", m_resources, m_items.Items, 0);
 				audio.PlayOneShot(SoundOpened);
 				Game.TreasureFound();
 				Destroy(gameObject);

@@ -65,7 +65,7 @@ public class TreasureWorldObject : WorldObject {
         base.BeginInteraction( party );
 
         WorldUI ui = GameObject.Find( "WorldUI" ).GetComponent<WorldUI>();
-        Transform obj = Instantiate( ui.WorldObjectUI ) as Transform;
+        Transform obj = UnityEngine.Object.Instantiate( ui.WorldObjectUI ) as Transform;
         WorldObjectUI info = obj.GetComponent<WorldObjectUI>();
         info.WorldObject = this;
         info.OnDone = (result) => {

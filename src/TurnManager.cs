@@ -473,7 +473,7 @@ public class TurnManager : MonoBehaviour {
 			int xp = 0;
 			int gold = 0;
 			var items = new System.Collections.Generic.List<Item>();
-			foreach (Character c in loserParty.ActiveMembers)
+			foreach (Creature c in loserParty.ActiveMembers)
 			{
 				Monster m = c as Monster;
 				xp += m.MonsterClass.GetXpValue(m.Level);
@@ -506,7 +506,7 @@ public class TurnManager : MonoBehaviour {
 					// Each listed item is rolled on its own, so one monster may drop several.
 					if (Random.value < di.DropRate)
 					{
-						Item item = ItemGenerator.Instantiate(di.Item);
+						Item item = ItemGenerator.Instantiate<Item>(di.Item);
 						items.Add(item);
 					}
 				}

@@ -36,7 +36,7 @@ public class VoidWorldObject : WorldObject {
             } while (found);
             // Spawns the next void before this tile is erased and the object marked dead.
             Game.World.SpawnVoid();
-            Game.World.Terrain[Position] = (byte)TerrainType.None;
+            Game.World.Terrain[Position] = (byte)TerrainType.Void;
             Game.World.Tiles[Position] = 255;
             Alive = false;
             Game.World.Events.Add( new NotificationWorldEvent( Position, WorldEventType.Alert, "This land has been claimed by the void." ) );

@@ -30,7 +30,7 @@ public class WeaponSkill : BaseAttackSkill
       Creature newTarget = target;
       // A target that is no longer Ok is swapped for the manager's default target, so one
       // execution can hit the same creature several times.
-      if (newTarget.Status != Item.DamageStatus.Ok)
+      if (newTarget.Status != CreatureStatus.Alive)
       {
         newTarget = manager.SelectDefaultTarget(executor);
       }

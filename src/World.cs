@@ -63,39 +63,39 @@ public class World
     /// Per-terrain income added each turn for every owned tile. All entries start as empty
     /// resources, so owned tiles yield nothing until they are set.
     /// </summary>
-    public TownResources[] TerrainValues = new TownResources[(int)TerrainType.MAX + 1];
+    public TownResources[] TerrainValues = new TownResources[(int)TerrainType.Void + 1];
 
     public World()
     {
         TerrainValues[(int)TerrainType.Water] = new TownResources();
-        TerrainValues[(int)TerrainType.Grassland] = new TownResources();
+        TerrainValues[(int)TerrainType.Grass] = new TownResources();
         TerrainValues[(int)TerrainType.Hills] = new TownResources();
         TerrainValues[(int)TerrainType.Swamp] = new TownResources();
         TerrainValues[(int)TerrainType.Forest] = new TownResources();
-        TerrainValues[(int)TerrainType.Desert] = new TownResources();
+        TerrainValues[(int)TerrainType.Sand] = new TownResources();
         TerrainValues[(int)TerrainType.Mountains] = new TownResources();
 
         // Example: a land party crossing grassland, forest, then mountains pays 2 + 3 + 4 = 9
         // points.
-        TileCosts = new byte[(int)TerrainType.MAX + 1];
+        TileCosts = new byte[(int)TerrainType.Void + 1];
         TileCosts[(int)TerrainType.Water] = 6;
-        TileCosts[(int)TerrainType.Grassland] = 2;
+        TileCosts[(int)TerrainType.Grass] = 2;
         TileCosts[(int)TerrainType.Forest] = 3;
-        TileCosts[(int)TerrainType.Desert] = 3;
+        TileCosts[(int)TerrainType.Sand] = 3;
         TileCosts[(int)TerrainType.Swamp] = 3;
         TileCosts[(int)TerrainType.Hills] = 3;
         TileCosts[(int)TerrainType.Mountains] = 4;
-        TileCosts[(int)TerrainType.MAX] = 255;
+        TileCosts[(int)TerrainType.Void] = 255;
 
-        TileCostsWater = new byte[(int)TerrainType.MAX + 1];
+        TileCostsWater = new byte[(int)TerrainType.Void + 1];
         TileCostsWater[(int)TerrainType.Water] = 2;
-        TileCostsWater[(int)TerrainType.Grassland] = 6;
+        TileCostsWater[(int)TerrainType.Grass] = 6;
         TileCostsWater[(int)TerrainType.Forest] = 6;
-        TileCostsWater[(int)TerrainType.Desert] = 6;
+        TileCostsWater[(int)TerrainType.Sand] = 6;
         TileCostsWater[(int)TerrainType.Swamp] = 6;
         TileCostsWater[(int)TerrainType.Hills] = 6;
         TileCostsWater[(int)TerrainType.Mountains] = 6;
-        TileCostsWater[(int)TerrainType.MAX] = 255;
+        TileCostsWater[(int)TerrainType.Void] = 255;
     }
 
     public int Width
@@ -160,7 +160,7 @@ public class World
         // tiles share it as a neighbour.
         Point cavePos = RandomEx.FromArray(validAdj);
         // Forced to grassland so the party can always walk to the starting cave.
-        Terrain[cavePos] = (byte)TerrainType.Grassland;
+        Terrain[cavePos] = (byte)TerrainType.Grass;
         if (ObjectLayer[cavePos.X, cavePos.Y] == null)
         {
             caveObj = WorldObject.CreateObject(WorldObjectType.FindType("Cave"), cavePos);
@@ -265,15 +265,15 @@ public class World
     {
         // Maps TerrainType to an atlas index; the byte cast assumes the atlas has under 256 tiles,
         // and 255 is kept for MAX.
-        var tileTypeBinding = new byte[(int)TerrainType.MAX + 1];
+        var tileTypeBinding = new byte[(int)TerrainType.Void + 1];
         tileTypeBinding[(int)TerrainType.Water] = (byte)tileSet.FindIndex("water3_0000");
-        tileTypeBinding[(int)TerrainType.Grassland] = (byte)tileSet.FindIndex("grass");
+        tileTypeBinding[(int)TerrainType.Grass] = (byte)tileSet.FindIndex("grass");
         tileTypeBinding[(int)TerrainType.Forest] = (byte)tileSet.FindIndex("forest");
-        tileTypeBinding[(int)TerrainType.Desert] = (byte)tileSet.FindIndex("sand");
+        tileTypeBinding[(int)TerrainType.Sand] = (byte)tileSet.FindIndex("sand");
         tileTypeBinding[(int)TerrainType.Swamp] = (byte)tileSet.FindIndex("swamp");
         tileTypeBinding[(int)TerrainType.Hills] = (byte)tileSet.FindIndex("hills");
         tileTypeBinding[(int)TerrainType.Mountains] = (byte)tileSet.FindIndex("mountains");
-        tileTypeBinding[(int)TerrainType.MAX] = 255;
+        tileTypeBinding[(int)TerrainType.Void] = 255;
         return tileTypeBinding;
     }
 

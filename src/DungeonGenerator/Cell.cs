@@ -2,6 +2,31 @@ using UnityEngine;
 
 namespace DungeonGenerator
 {
+    /// <summary>
+    /// One square of the map. Walls and Doors hold a bit 1 &lt;&lt; Direction for each side; a door
+    /// is a wall with a door in it.
+    /// </summary>
+    public class Cell
+    {
+        public int Walls;
+        public int Doors;
+
+        public void SetWall(Direction dir)
+        {
+            Walls |= 1 << (int)dir;
+        }
+
+        public bool HasWall(Direction dir)
+        {
+            return (Walls & (1 << (int)dir)) != 0;
+        }
+
+        public bool HasDoor(Direction dir)
+        {
+            return (Doors & (1 << (int)dir)) != 0;
+        }
+    }
+
     public struct CornerWall
     {
         public Point Location;

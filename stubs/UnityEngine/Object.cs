@@ -162,6 +162,7 @@ namespace UnityEngine
 		public Transform transform { get { return m_gameObject == null ? null : m_gameObject.transform; } }
 		public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
 		public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
+		public bool CompareTag(string t) { return m_gameObject.tag == t; }
 
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
@@ -289,9 +290,11 @@ namespace UnityEngine
 		/// <summary>Moves in the object's own axes, as Unity's default Space.Self.</summary>
 		public void Translate(Vector3 v) { position += rotation * v; }
 
-		public void LookAt(Transform target)
+		public void LookAt(Transform target) { LookAt(target.position); }
+
+		public void LookAt(Vector3 target)
 		{
-			Vector3 d = target.position - position;
+			Vector3 d = target - position;
 			if (d.sqrMagnitude > 0) rotation = Quaternion.LookRotation(d);
 		}
 
@@ -322,6 +325,7 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		public Material material = new Material();
+		public Material[] materials = { };
 		public bool enabled = true;
 	}
 

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class WorldTrainerType : WorldObjectType
+{
+    public Transform TrainerUI;
+}
