@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -62,8 +63,9 @@ public static class Play
 				Host.Click(xy[0], xy[1], button);
 				return 1;
 			}
-			GUI.Drawn c = Host.Drawn.LastOrDefault(d => d.Kind == "Button" && string.Equals(d.Text, arg, StringComparison.OrdinalIgnoreCase))
-				?? Host.Drawn.LastOrDefault(d => string.Equals(d.Text, arg, StringComparison.OrdinalIgnoreCase))
+			GUI.Drawn c = Screen().LastOrDefault(d => d.Kind == "Button" && string.Equals(d.Text, arg, StringComparison.OrdinalIgnoreCase))
+				?? Screen().LastOrDefault(d => string.Equals(d.Text, arg, StringComparison.OrdinalIgnoreCase))
+				?? Screen().LastOrDefault(d => d.Texture != null && string.Equals(EntryName(d), arg, StringComparison.OrdinalIgnoreCase))
 				?? throw new ArgumentException("nothing on screen reads \"" + arg + "\"");
 			Host.Click(c.Rect.center.x, c.Rect.center.y, button);
 			return 1;
@@ -86,8 +88,60 @@ public static class Play
 		int logged = Host.Log.Count;
 		for (int i = 0; i < frames; i++) Host.Frame();
 		output.WriteLine("--- screen");
-		foreach (GUI.Drawn d in Host.Drawn) output.WriteLine(d);
+		string last = null;
+		int repeats = 0;
+		foreach (string line in Screen().Select(Describe).Concat(new string[] { null }))
+		{
+			// A label's shadow, drawn just before it, reads the same.
+			if (line != null && last != null && line.StartsWith("Label ") && line.Split(" at ")[0] == last.Split(" at ")[0]) continue;
+			// A run of pictures from one texture, such as the map's tiles, is one line.
+			if (line != null && last != null && line.StartsWith("Texture [") && line.Split(']')[0] == last.Split(']')[0])
+			{
+				repeats++;
+				continue;
+			}
+			if (last != null) output.WriteLine(repeats > 0 ? last.Split(']')[0] + "] and " + repeats + " more" : last);
+			last = line;
+			repeats = 0;
+		}
 		if (Host.Drawn.Count == 0) output.WriteLine("(nothing drawn)");
 		foreach (string l in Host.Log.Skip(logged)) output.WriteLine("log: " + l);
+	}
+
+	/// <summary>
+	/// What the GUI drew, and the main menu's buttons, which are scene objects under the menu's
+	/// hit rects rather than GUI controls.
+	/// </summary>
+	static IEnumerable<GUI.Drawn> Screen()
+	{
+		GameObject go = GameObject.Find("MainMenu");
+		MainMenu menu = go == null ? null : go.GetComponent<MainMenu>();
+		if (menu != null && menu.enabled && typeof(MainMenu).GetField("m_mode", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu).ToString() == "Main")
+		{
+			yield return new GUI.Drawn { Kind = "Button", Text = "New Game", Rect = menu.NewGameRect };
+			yield return new GUI.Drawn { Kind = "Button", Text = "Continue", Rect = menu.ContinueGameRect };
+			yield return new GUI.Drawn { Kind = "Button", Text = "Load", Rect = menu.LoadGameRect };
+		}
+		foreach (GUI.Drawn d in Host.Drawn) yield return d;
+	}
+
+	static readonly string[] s_atlases = { "Atlases/Icons", "Atlases/Items", "Atlases/Portraits", "Atlases/World" };
+
+	/// <summary>The atlas entry a texture control drew, or null.</summary>
+	static string EntryName(GUI.Drawn d)
+	{
+		foreach (TextureAtlas atlas in s_atlases.Select(a => (TextureAtlas)Host.Load(a)))
+		{
+			TextureAtlasEntry e = atlas.Texture.name == d.Texture ? Array.Find(atlas.Entries, x => x.UvRect == d.Uv) : null;
+			if (e != null) return e.Name;
+		}
+		return null;
+	}
+
+	/// <summary>A control, with the atlas entry it drew where it drew one.</summary>
+	static string Describe(GUI.Drawn d)
+	{
+		string entry = d.Texture == null ? null : EntryName(d);
+		return entry == null ? d.ToString() : string.Format("Texture [{0}] {1} at {2},{3}", d.Texture, entry, d.Rect.x, d.Rect.y);
 	}
 }

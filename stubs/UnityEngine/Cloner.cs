@@ -87,12 +87,39 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>
+		/// As Unity does for a new script or asset: serialized fields of a game class that are
+		/// null get an empty string, array or list, or a new instance of their [Serializable] class.
+		/// </summary>
+		internal static void Init(object target, int depth = 0)
+		{
+			if (depth > 7 || target.GetType().Assembly == typeof(Object).Assembly) return;
+			for (Type t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(Fields))
+				{
+					Type ft = f.FieldType;
+					if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(target) != null || !Serializable(ft) || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+					if (ft == typeof(string)) f.SetValue(target, string.Empty);
+					else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType) f.SetValue(target, Activator.CreateInstance(ft));
+					else if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft))
+					{
+						object o = Activator.CreateInstance(ft, true);
+						Init(o, depth + 1);
+						f.SetValue(target, o);
+					}
+				}
+			}
+		}
+
 		static bool Serializable(Type type)
 		{
 			if (type.IsArray) return Serializable(type.GetElementType());
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(type.GetGenericArguments()[0]);
 			return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type)
-				|| (type.Assembly == typeof(Object).Assembly && type.IsValueType) || (type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type));
+				|| (type.Assembly == typeof(Object).Assembly && type.IsValueType)
+				|| (type.IsSerializable && !type.IsGenericType && type.Assembly != typeof(object).Assembly && !typeof(Delegate).IsAssignableFrom(type));
 		}
 
 		static object Copy(object value, Dictionary<object, object> map)

@@ -110,14 +110,20 @@ namespace UnityEngine
 		public static Color color = Color.white;
 		public static Color contentColor = Color.white;
 		public static Matrix4x4 matrix = Matrix4x4.identity;
-		public static GUISkin skin;
+		/// <summary>Null sets the default skin back, as in Unity.</summary>
+		public static GUISkin skin
+		{
+			get { return s_skin; }
+			set { s_skin = value ?? (s_defaultSkin ?? (s_defaultSkin = ScriptableObject.CreateInstance<GUISkin>())); }
+		}
+		static GUISkin s_skin;
 		public static int depth;
 
 		internal static void BeginScript(int scriptDepth)
 		{
 			color = contentColor = Color.white;
 			matrix = Matrix4x4.identity;
-			skin = s_defaultSkin ?? (s_defaultSkin = ScriptableObject.CreateInstance<GUISkin>());
+			skin = null;
 			depth = scriptDepth;
 			s_groups.Clear();
 		}

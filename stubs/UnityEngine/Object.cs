@@ -108,6 +108,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			Component c = (Component)Activator.CreateInstance(type, true);
+			Cloner.Init(c);
 			Attach(c);
 			if (c is Behaviour) Scene.Wake((Behaviour)c);
 			return c;
@@ -211,6 +212,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject o = (ScriptableObject)Activator.CreateInstance(type, true);
+			Cloner.Init(o);
 			o.name = string.Empty;
 			return o;
 		}

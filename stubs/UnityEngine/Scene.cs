@@ -14,6 +14,7 @@ namespace UnityEngine
 		static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
 		static readonly Dictionary<string, Type> s_types = new Dictionary<string, Type>();
 		internal static string PendingLevel;
+		static List<Behaviour> s_loading;
 
 		internal static Type FindType(string name)
 		{
@@ -39,7 +40,10 @@ namespace UnityEngine
 
 		internal static bool HasMethod(Component c, string name) { return FindMethod(c.GetType(), name) != null; }
 
-		/// <summary>Calls a message method by name, private ones included; false when there is none.</summary>
+		/// <summary>
+		/// Calls a message method by name, private ones included; false when there is none. As in
+		/// Unity, an exception in a script is logged and the frame goes on.
+		/// </summary>
 		internal static bool Call(Component c, string name, object value = null)
 		{
 			MethodInfo m = FindMethod(c.GetType(), name);
@@ -51,7 +55,7 @@ namespace UnityEngine
 			}
 			catch (TargetInvocationException e)
 			{
-				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+				Debug.LogError(e.InnerException.GetType().Name + ": " + e.InnerException.Message + "\n" + e.InnerException.StackTrace);
 			}
 			return true;
 		}
@@ -61,6 +65,11 @@ namespace UnityEngine
 		{
 			GameObject g = b.gameObject;
 			if (!g.m_inScene || !g.activeInHierarchy) return;
+			if (s_loading != null)
+			{
+				s_loading.Add(b);
+				return;
+			}
 			if (!b.m_awoken)
 			{
 				b.m_awoken = true;
@@ -155,7 +164,19 @@ namespace UnityEngine
 			PendingLevel = null;
 			foreach (GameObject g in Objects.Where(g => g.transform.parent == null && !g.m_persistent).ToList())
 				if (g) DestroyNow(g);
-			Host.SceneBuilder(level);
+			// As in Unity, the scripts of a loaded scene wake once all its objects exist.
+			s_loading = new List<Behaviour>();
+			try
+			{
+				Host.SceneBuilder(level);
+			}
+			finally
+			{
+				List<Behaviour> woken = s_loading;
+				s_loading = null;
+				foreach (Behaviour b in woken)
+					if (b) Wake(b);
+			}
 		}
 	}
 
@@ -172,6 +193,9 @@ namespace UnityEngine
 		public static List<GUI.Drawn> Drawn { get { return GUI.s_drawn; } }
 
 		public static readonly List<string> Log = new List<string>();
+
+		/// <summary>An asset by its path below Resources, as a scene refers to it.</summary>
+		public static Object Load(string path) { return Resources.Load(path); }
 
 		static readonly List<Event> s_events = new List<Event>();
 
