@@ -132,7 +132,7 @@ public static class SaveLoadXml
     /// </summary>
     public static void LoadGameFile(string name)
     {
-        using (XmlReader reader = XmlReader.Create(FilePath(name)))
+        using (XmlReader reader = XmlReader.Create(FilePath(name), new XmlReaderSettings { IgnoreWhitespace = true }))
         {
             reader.ReadToFollowing("Save");
             reader.ReadStartElement();

@@ -443,8 +443,10 @@ namespace DungeonGenerator
             {
                 LockedDoor locked = new LockedDoor { P0 = doors[i].P0, P1 = doors[i].P1, Trigger = i + 1 };
                 List<LockedDoor> closed = new List<LockedDoor>(LockedDoors) { locked };
-                List<Point> keys = Flood(entrance, closed).Where(p => !m_used.Contains(p)).ToList();
-                if (keys.Count == 0)
+                HashSet<Point> reached = Flood(entrance, closed);
+                List<Point> keys = reached.Where(p => !m_used.Contains(p)).ToList();
+                // A lock that would shut away an earlier lock's switch is not made.
+                if (keys.Count == 0 || LockedDoors.Any(l => !reached.Contains(l.Key)))
                 {
                     continue;
                 }

@@ -1,0 +1,60 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class StartTests
+{
+	static void Type(params string[] commands)
+	{
+		foreach (string c in commands)
+		{
+			int frames = Play.Command(c);
+			for (int i = 0; i < frames; i++) Host.Frame();
+		}
+	}
+
+	static bool Shows(string text) { return Host.Drawn.Any(d => d.Text == text); }
+
+	[Fact]
+	public void NewGameFromTheMenuGeneratesTheWorldWithTheHomeTownAndItsParty()
+	{
+		TestGame.Menu();
+		Type("click New Game", "click Empty Slot", "click world", "frames 1");
+
+		Assert.Equal(GameMode.World, Game.CurrentMode);
+		Town home = Game.World.Towns.First();
+		Assert.True(home.Owned);
+		Assert.True(Game.World.Towns.Count() > 1);
+		Assert.Contains(Game.World.Objects, o => o is DungeonWorldObject);
+		WorldParty party = Game.World.Parties.Single();
+		Assert.Equal(home.Position, party.Position);
+		Assert.Equal(new[] { "Fighter", "Rogue", "Priest", "Mage" }, party.Party.ActiveMembers.Select(c => c.Class.Name));
+		Assert.True(Shows("A World To Explore"));
+		Type("click ok", "frames 1");
+		Assert.False(Shows("A World To Explore"));
+	}
+
+	[Fact]
+	public void AnotherSeedGivesAnotherWorld()
+	{
+		TestGame.NewGame(1);
+		byte[] first = Game.World.Terrain.Data;
+		TestGame.NewGame(2);
+		Assert.NotEqual(first, Game.World.Terrain.Data);
+	}
+
+	[Fact]
+	public void CancelOnTheSlotChoiceGoesBackToTheMainMenu()
+	{
+		TestGame.Menu();
+		Type("click New Game");
+		Assert.True(Shows("Empty Slot"));
+		Type("click cancel");
+		Assert.False(Shows("Empty Slot"));
+		Type("click New Game", "click Empty Slot");
+		Assert.Contains(Host.Drawn, d => d.Text.StartsWith("World Size"));
+		Type("click cancel");
+		Assert.Equal(-1, FlowController.Instance.SaveSlot);
+		Assert.DoesNotContain(Host.Drawn, d => d.Text.StartsWith("World Size"));
+	}
+}
