@@ -818,10 +818,10 @@ public class Dungeon : MonoBehaviour
                 continue;
             Vector3 position = new Vector3(w.Location.X, 0.5f, Height - 1 - w.Location.Y);
             // Each wall belongs to a cell and is shifted half a cell toward its edge: South moves
-            // +0.5 in z because world z is flipped, and West moves -0.5 in x. North and East walls
+            // -0.5 in z because world z is flipped, and West moves -0.5 in x. North and East walls
             // are expected to be stored on the neighbouring cell as South and West.
             if (w.Orientation == Direction.South)
-                position.z += 0.5f;
+                position.z -= 0.5f;
             if (w.Orientation == Direction.West)
                 position.x -= 0.5f;
 
@@ -892,7 +892,7 @@ public class Dungeon : MonoBehaviour
             Vector3 position = new Vector3(w.Location.X, 0.5f, Height - 1 - w.Location.Y);
 
             if (w.Orientation == Direction.South)
-                position.z += 0.5f;
+                position.z -= 0.5f;
             if (w.Orientation == Direction.West)
                 position.x -= 0.5f;
 
@@ -968,7 +968,7 @@ public class Dungeon : MonoBehaviour
 				case SpecialCellType.Archway:
 					position = new Vector3(s.Location.X, 0.5f, Height - 1 - s.Location.Y);
         			if (s.Orientation == Direction.South)
-            			position.z += 0.5f;
+            			position.z -= 0.5f;
         			if (s.Orientation == Direction.West)
             			position.x -= 0.5f;
 

@@ -47,6 +47,12 @@ public static class Play
 		}
 	}
 
+	/// <summary>
+	/// Frames run after an input: the one that takes it, and one more so that what it opened or
+	/// closed shows.
+	/// </summary>
+	const int Settle = 2;
+
 	/// <summary>Feeds one command's input and returns the number of frames to run.</summary>
 	public static int Command(string line)
 	{
@@ -61,21 +67,21 @@ public static class Play
 			if (xy.Length == 2 && !float.IsNaN(xy[0]) && !float.IsNaN(xy[1]))
 			{
 				Host.Click(xy[0], xy[1], button);
-				return 1;
+				return Settle;
 			}
 			GUI.Drawn c = Screen().LastOrDefault(d => d.Kind == "Button" && string.Equals(d.Text, arg, StringComparison.OrdinalIgnoreCase))
 				?? Screen().LastOrDefault(d => string.Equals(d.Text, arg, StringComparison.OrdinalIgnoreCase))
 				?? Screen().LastOrDefault(d => d.Texture != null && string.Equals(EntryName(d), arg, StringComparison.OrdinalIgnoreCase))
 				?? throw new ArgumentException("nothing on screen reads \"" + arg + "\"");
 			Host.Click(c.Rect.center.x, c.Rect.center.y, button);
-			return 1;
+			return Settle;
 		case "key":
 			Host.Key((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
-			return 1;
+			return Settle;
 		case "tap":
 			GameObject go = GameObject.Find(arg) ?? throw new ArgumentException("no object " + arg);
 			if (!Host.Send(go, "OnMouseUpAsButton")) throw new ArgumentException(arg + " takes no taps");
-			return 1;
+			return Settle;
 		case "frames":
 			return int.Parse(arg);
 		default:
