@@ -13,7 +13,8 @@ static class TestGame
 {
 	public static string SaveFolder()
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		string dir = Path.Combine(Path.GetTempPath(), "game-tests");
+		if (Directory.Exists(dir)) Directory.Delete(dir, true);
 		Environment.SetEnvironmentVariable("GAME_SAVE_PATH", dir);
 		return dir;
 	}
