@@ -22,15 +22,18 @@ public class TileMap : ITileMap
         Data = new byte[width * height];
     }
 
+    /// <summary>
+    /// 0 for a point off the map: World.FindEmptyTile walks on until it reads a value above 0.
+    /// </summary>
     public byte this[Point p]
     {
-        get { return Data[p.X + Width * p.Y]; }
-        set { Data[p.X + Width * p.Y] = value; }
+        get { return this[p.X, p.Y]; }
+        set { this[p.X, p.Y] = value; }
     }
 
     public byte this[int x, int y]
     {
-        get { return Data[x + Width * y]; }
+        get { return IsPointValid(new Point(x, y)) ? Data[x + Width * y] : (byte)0; }
         set { Data[x + Width * y] = value; }
     }
 

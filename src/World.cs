@@ -794,6 +794,8 @@ public class World
                 }
             }
         }
+
+        UpdateVoid();
     }
 
     private void UpdateVoid()

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// The dialog of a world object: its name, its description and the options to choose from. The
-/// chosen option goes to OnDone ("Ok" when there are no options), then the dialog removes itself.
+/// chosen option goes to OnDone ("Ok" when there are none), then the dialog removes itself.
 /// </summary>
 public class WorldObjectUI : MonoBehaviour
 {
@@ -17,24 +17,23 @@ public class WorldObjectUI : MonoBehaviour
     void OnGUI()
     {
         GameUI.Setup();
+        string[] options = Options == null || Options.Length == 0 ? new string[] { "Ok" } : Options;
+        GUI.Box(DialogRect, string.Empty);
+        GameUI.Label(DialogRect.x + DialogRect.width / 2, DialogRect.y, WorldObject.Name, TextAlignment.Center);
+        GUI.TextArea(new Rect(DialogRect.x + GameUI.ButtonSpacing, DialogRect.y + 16, DialogRect.width - GameUI.ButtonSpacing * 2,
+            DialogRect.height - GameUI.ButtonHeight - GameUI.ButtonSpacing * 2 - 16), WorldObject.Description);
+
         string choice = null;
-        if (Options == null)
+        float x = DialogRect.xMax - GameUI.ButtonWidth - GameUI.ButtonSpacing;
+        float y = DialogRect.yMax - GameUI.ButtonHeight - GameUI.ButtonSpacing;
+        for (int i = options.Length - 1; i >= 0; --i, x -= GameUI.ButtonWidth + GameUI.ButtonSpacing)
         {
-            choice = GameUI.ShowDialog(DialogRect, WorldObject.Name, WorldObject.Description, new string[0]);
-        }
-        else
-        {
-            GameUI.ShowDialog(DialogRect, WorldObject.Name, WorldObject.Description, new string[] { string.Empty });
-            float x = DialogRect.xMax - GameUI.ButtonWidth - GameUI.ButtonSpacing;
-            float y = DialogRect.yMax - GameUI.ButtonHeight - GameUI.ButtonSpacing;
-            for (int i = Options.Length - 1; i >= 0; --i, x -= GameUI.ButtonWidth + GameUI.ButtonSpacing)
+            // Options with no entry in OptionsEnabled are enabled; "Ok" shows its icon.
+            bool enabled = OptionsEnabled == null || i >= OptionsEnabled.Length || OptionsEnabled[i];
+            GameUI.IconTypes icon = Icons != null && i < Icons.Length ? Icons[i] : options[i] == "Ok" ? GameUI.IconTypes.Ok : GameUI.IconTypes.Invalid;
+            if (icon != GameUI.IconTypes.Invalid ? GameUI.Button(x, y, icon, enabled) : GameUI.Button(x, y, options[i], enabled))
             {
-                bool enabled = OptionsEnabled == null || OptionsEnabled[i];
-                bool icon = Icons != null && Icons[i] != GameUI.IconTypes.Invalid;
-                if (icon ? GameUI.Button(x, y, Icons[i], enabled) : GameUI.Button(x, y, Options[i], enabled))
-                {
-                    choice = Options[i];
-                }
+                choice = options[i];
             }
         }
         if (choice != null)

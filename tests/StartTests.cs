@@ -4,22 +4,13 @@ using Xunit;
 
 public class StartTests
 {
-	static void Type(params string[] commands)
-	{
-		foreach (string c in commands)
-		{
-			int frames = Play.Command(c);
-			for (int i = 0; i < frames; i++) Host.Frame();
-		}
-	}
-
 	static bool Shows(string text) { return Host.Drawn.Any(d => d.Text == text); }
 
 	[Fact]
 	public void NewGameFromTheMenuGeneratesTheWorldWithTheHomeTownAndItsParty()
 	{
 		TestGame.Menu();
-		Type("click New Game", "click Empty Slot", "click world", "frames 1");
+		TestGame.Type("click New Game", "click Empty Slot", "click world", "frames 1");
 
 		Assert.Equal(GameMode.World, Game.CurrentMode);
 		Town home = Game.World.Towns.First();
@@ -30,7 +21,7 @@ public class StartTests
 		Assert.Equal(home.Position, party.Position);
 		Assert.Equal(new[] { "Fighter", "Rogue", "Priest", "Mage" }, party.Party.ActiveMembers.Select(c => c.Class.Name));
 		Assert.True(Shows("A World To Explore"));
-		Type("click ok", "frames 1");
+		TestGame.Type("click ok", "frames 1");
 		Assert.False(Shows("A World To Explore"));
 	}
 
@@ -47,13 +38,13 @@ public class StartTests
 	public void CancelOnTheSlotChoiceGoesBackToTheMainMenu()
 	{
 		TestGame.Menu();
-		Type("click New Game");
+		TestGame.Type("click New Game");
 		Assert.True(Shows("Empty Slot"));
-		Type("click cancel");
+		TestGame.Type("click cancel");
 		Assert.False(Shows("Empty Slot"));
-		Type("click New Game", "click Empty Slot");
+		TestGame.Type("click New Game", "click Empty Slot");
 		Assert.Contains(Host.Drawn, d => d.Text.StartsWith("World Size"));
-		Type("click cancel");
+		TestGame.Type("click cancel");
 		Assert.Equal(-1, FlowController.Instance.SaveSlot);
 		Assert.DoesNotContain(Host.Drawn, d => d.Text.StartsWith("World Size"));
 	}

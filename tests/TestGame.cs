@@ -36,6 +36,23 @@ static class TestGame
 		Host.Frame();
 	}
 
+	/// <summary>Typed commands, as Play takes them, each with its frames.</summary>
+	public static void Type(params string[] commands)
+	{
+		foreach (string c in commands)
+		{
+			int frames = Play.Command(c);
+			for (int i = 0; i < frames; i++) Host.Frame();
+		}
+	}
+
+	/// <summary>Where a world tile shows on the screen, as "X Y".</summary>
+	public static string Tile(Point p)
+	{
+		Vector2 s = GameObject.Find("World Renderer").GetComponent<HexTileRenderer>().TileCenterToScreen(p);
+		return s.x + " " + s.y;
+	}
+
 	public static T Load<T>(string path) where T : UnityEngine.Object
 	{
 		return (T)Host.Load(path);

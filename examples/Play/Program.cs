@@ -95,20 +95,32 @@ public static class Play
 		for (int i = 0; i < frames; i++) Host.Frame();
 		output.WriteLine("--- screen");
 		string last = null;
-		int repeats = 0;
+		List<string> run = new List<string>();
 		foreach (string line in Screen().Select(Describe).Concat(new string[] { null }))
 		{
-			// A label's shadow, drawn just before it, reads the same.
-			if (line != null && last != null && line.StartsWith("Label ") && line.Split(" at ")[0] == last.Split(" at ")[0]) continue;
-			// A run of pictures from one texture, such as the map's tiles, is one line.
-			if (line != null && last != null && line.StartsWith("Texture [") && line.Split(']')[0] == last.Split(']')[0])
+			// A run of pictures from one texture, such as the map, is one line: each picture that
+			// repeats with its count, the others with their place.
+			if (line != null && line.StartsWith("Texture [") && (run.Count == 0 || line.Split(']')[0] == run[0].Split(']')[0]))
 			{
-				repeats++;
+				run.Add(line);
 				continue;
 			}
-			if (last != null) output.WriteLine(repeats > 0 ? last.Split(']')[0] + "] and " + repeats + " more" : last);
+			if (run.Count == 1) output.WriteLine(run[0]);
+			if (run.Count > 1)
+			{
+				var names = run.Select(r => r.Substring(r.IndexOf(']') + 2)).GroupBy(r => r.Split(" at ")[0]);
+				output.WriteLine(run[0].Split(']')[0] + "] " + string.Join(", ", names.Select(g => g.Count() > 1 ? g.Key + " x" + g.Count() : g.First())));
+			}
+			run.Clear();
+			if (line == null) break;
+			if (line.StartsWith("Texture ["))
+			{
+				run.Add(line);
+				continue;
+			}
+			// A label's shadow, drawn just before it, reads the same.
+			if (!(line.StartsWith("Label ") && last != null && line.Split(" at ")[0] == last.Split(" at ")[0])) output.WriteLine(line);
 			last = line;
-			repeats = 0;
 		}
 		if (Host.Drawn.Count == 0) output.WriteLine("(nothing drawn)");
 		foreach (string l in Host.Log.Skip(logged)) output.WriteLine("log: " + l);

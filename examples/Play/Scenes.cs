@@ -88,6 +88,7 @@ public static class Scenes
 		{
 			ui.WorldObjectUI = Prefab("Prefabs/WorldObjectUI");
 			ui.GameMenu = Prefab("Prefabs/GameMenu");
+			ui.PartyInventoryUI = Prefab("Prefabs/PartyInventoryUI");
 		});
 		new GameObject("TownUI").AddComponent<TownUI>();
 
