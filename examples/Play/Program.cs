@@ -73,13 +73,14 @@ public static class Play
 				?? Screen().LastOrDefault(d => string.Equals(d.Text, arg, StringComparison.OrdinalIgnoreCase))
 				?? Screen().LastOrDefault(d => d.Texture != null && string.Equals(EntryName(d), arg, StringComparison.OrdinalIgnoreCase))
 				?? throw new ArgumentException("nothing on screen reads \"" + arg + "\"");
-			Host.Click(c.Rect.center.x, c.Rect.center.y, button);
+			// A label may be taller than its text: it is clicked on its first line.
+			Host.Click(c.Rect.center.x, c.Kind == "Label" ? c.Rect.y + Math.Min(c.Rect.height, GUIStyle.LineHeight) / 2 : c.Rect.center.y, button);
 			return Settle;
 		case "key":
 			Host.Key((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
 			return Settle;
 		case "tap":
-			GameObject go = GameObject.Find(arg) ?? throw new ArgumentException("no object " + arg);
+			GameObject go = GameObject.Find(arg) ?? GameObject.Find(arg + "(Clone)") ?? throw new ArgumentException("no object " + arg);
 			if (!Host.Send(go, "OnMouseUpAsButton")) throw new ArgumentException(arg + " takes no taps");
 			return Settle;
 		case "frames":

@@ -49,7 +49,7 @@ public static class Scenes
 			ui.PortraitInactiveTintFG = ui.PortraitInactiveTintBG = Color.gray;
 			ui.PortraitDeadTintFG = ui.PortraitDeadTintBG = Color.red;
 		});
-		go.AddComponent<GameUIEx>();
+		Add<GameUIEx>(go, ex => ex.InventoryLineHeight = GUIStyle.LineHeight);
 	}
 
 	static void MainMenu()
