@@ -300,10 +300,6 @@ public class DungeonWorldObject : WorldObject {
             writer.Formatting = System.Xml.Formatting.Indented;
             writer.IndentChar = ' ';
             writer.Indentation = 3;
-            writer.Settings.Indent = true;
-            writer.Settings.NewLineChars = "\n\r";
-            writer.Settings.NewLineHandling = System.Xml.NewLineHandling.None; // Don't touch the newlines.
-            writer.Settings.NewLineOnAttributes = true;
             m_dungeon.SaveDungeon( writer );
             writer.Flush();
             var bytes = buf.ToArray();

@@ -21,7 +21,8 @@ public class ItemGenerator
         string itemType = item.GetType().ToString();
         // The format is "Type:BaseName|Mod1|Mod2". For example, a weapon with two modifiers
         // becomes "Weapon:Sword|Fire|Keen". The modifier order is the order they were applied in.
-        string name = itemType + ":" + item.BaseName;
+        // A template asset, such as an artifact pillar's, has no BaseName: its name is the base.
+        string name = itemType + ":" + (item.BaseName ?? item.name);
 
         if (string.Empty == item.BaseName)
         {

@@ -80,7 +80,12 @@ public static class Play
 			Host.Key((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
 			return Settle;
 		case "tap":
-			GameObject go = GameObject.Find(arg) ?? GameObject.Find(arg + "(Clone)") ?? throw new ArgumentException("no object " + arg);
+			// Of the objects of that name, the one nearest the player, as the one in view.
+			GameObject player = GameObject.FindWithTag("Player");
+			GameObject go = UnityEngine.Object.FindSceneObjectsOfType(typeof(GameObject)).Cast<GameObject>()
+				.Where(g => g.name == arg || g.name == arg + "(Clone)")
+				.OrderBy(g => player == null ? 0 : Vector3.Distance(g.transform.position, player.transform.position))
+				.FirstOrDefault() ?? throw new ArgumentException("no object " + arg);
 			if (!Host.Send(go, "OnMouseUpAsButton")) throw new ArgumentException(arg + " takes no taps");
 			return Settle;
 		case "frames":
@@ -95,6 +100,8 @@ public static class Play
 		int logged = Host.Log.Count;
 		for (int i = 0; i < frames; i++) Host.Frame();
 		output.WriteLine("--- screen");
+		string view = View();
+		if (view != null) output.WriteLine(view);
 		string last = null;
 		List<string> run = new List<string>();
 		foreach (string line in Screen().Select(Describe).Concat(new string[] { null }))
@@ -144,7 +151,31 @@ public static class Play
 		foreach (GUI.Drawn d in Host.Drawn) yield return d;
 	}
 
-	static readonly string[] s_atlases = { "Atlases/Icons", "Atlases/Items", "Atlases/Portraits", "Atlases/World" };
+	/// <summary>
+	/// The 3D view around the player in a dungeon, as text: the collider one step away in each
+	/// direction (or "open"), and the objects in reach.
+	/// </summary>
+	static string View()
+	{
+		GameObject player = GameObject.FindWithTag("Player");
+		if (player == null) return null;
+		Transform t = player.transform;
+		Vector3 eye = t.position + new Vector3(0, 0.5f, 0);
+		string[] names = { "ahead", "right", "behind", "left" };
+		Vector3[] dirs = { t.forward, t.right, -t.forward, -t.right };
+		var sides = names.Select((n, i) => n + ": " + (Physics.Raycast(eye, dirs[i], out RaycastHit hit, 1f) ? Plain(hit.collider.gameObject.name) : "open"));
+		var near = UnityEngine.Object.FindSceneObjectsOfType(typeof(GameObject)).Cast<GameObject>()
+			.Where(g => g.transform.parent != null && (g.transform.parent.name == "DynamicObjects" || g.transform.parent.name == "Monsters"))
+			.Select(g => new { g.name, d = g.transform.position - t.position })
+			.Where(o => new Vector2(o.d.x, o.d.z).magnitude < 1.1f)
+			.Select(o => Plain(o.name) + " " + (new Vector2(o.d.x, o.d.z).magnitude < 0.3f ? "here" : names[Array.IndexOf(dirs.Select(d => Vector3.Dot(d, o.d)).ToArray(), dirs.Max(d => Vector3.Dot(d, o.d)))]));
+		string facing = t.forward.z > 0.5f ? "north" : t.forward.z < -0.5f ? "south" : t.forward.x > 0 ? "east" : "west";
+		return string.Format("view: at {0},{1} facing {2} | {3} | near: {4}", t.position.x, t.position.z, facing, string.Join(" | ", sides), string.Join(", ", near.DefaultIfEmpty("nothing")));
+	}
+
+	static string Plain(string name) { return name.Replace("(Clone)", ""); }
+
+	static readonly string[] s_atlases = { "Atlases/Icons", "Atlases/Items", "Atlases/Portraits", "Atlases/World", "Atlases/Map" };
 
 	/// <summary>The atlas entry a texture control drew, or null.</summary>
 	static string EntryName(GUI.Drawn d)

@@ -94,12 +94,19 @@ public static class Scenes
 
 		GameObject dungeon = new GameObject("Dungeon");
 		dungeon.AddComponent<BlockGridManager>();
-		dungeon.AddComponent<Dungeon>();
+		Add<Dungeon>(dungeon, d =>
+		{
+			d.PlayerSpawner = Prefab("Prefabs/Dungeon/Player");
+			d.MonsterParty = Prefab("Prefabs/Dungeon/MonsterParty");
+			d.TreasureSmall = Prefab("Prefabs/Dungeon/TreasureChestSm");
+			d.TreasureMedium = Prefab("Prefabs/Dungeon/TreasureChestMd");
+			d.TreasureLarge = Prefab("Prefabs/Dungeon/TreasureChestLg");
+		});
 		new GameObject("Monsters").transform.parent = dungeon.transform;
 
 		GameObject adventure = new GameObject("AdventureManager");
 		adventure.AddComponent<BattleManager>();
-		adventure.AddComponent<TurnManager>();
+		Add<TurnManager>(adventure, t => t.Dialog = Asset<AdventureDialog>("Prefabs/Dungeon/AdventureDialog"));
 		adventure.AddComponent<MissionManager>();
 
 		GameObject camera = new GameObject("Main Camera") { tag = "MainCamera" };

@@ -119,11 +119,19 @@ namespace UnityEngine
 				a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
 		}
 
+		/// <summary>Components within a rounding error of a whole number are that number, so a quarter turn of a unit axis is exact.</summary>
 		public static Vector3 operator *(Quaternion q, Vector3 v)
 		{
 			Vector3 u = new Vector3(q.x, q.y, q.z);
 			Vector3 t = 2 * Vector3.Cross(u, v);
-			return v + q.w * t + Vector3.Cross(u, t);
+			Vector3 r = v + q.w * t + Vector3.Cross(u, t);
+			return new Vector3(Snap(r.x), Snap(r.y), Snap(r.z));
+		}
+
+		static float Snap(float f)
+		{
+			float n = (float)Math.Round(f);
+			return Math.Abs(f - n) < 1e-5f ? n : f;
 		}
 
 		public static bool operator ==(Quaternion a, Quaternion b) { return Math.Abs(a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w) > 0.999999f; }

@@ -142,8 +142,9 @@ namespace UnityEngine
 				near = Math.Max(near, Math.Min(a, b));
 				far = Math.Min(far, Math.Max(a, b));
 			}
-			if (near > far || far < 0) return -1;
-			return Math.Max(near, 0);
+			// As in Unity, a ray that starts inside a box does not hit it.
+			if (near > far || near < 0) return -1;
+			return near;
 		}
 	}
 }

@@ -1,0 +1,190 @@
+using DungeonGenerator;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class DungeonPlayTests
+{
+	/// <summary>The party enters a cave built from the seed.</summary>
+	static Dungeon Enter(int seed = 3)
+	{
+		TestGame.NewGame();
+		TestGame.Type("click ok");
+		var cave = Game.World.Objects.OfType<DungeonWorldObject>().First(d => d.Type.Name == "Cave");
+		cave.Seed = seed;
+		cave.Level = 1;
+		cave.ActiveParty = 0;
+		cave.EnterDungeon(Game.World.Parties[0]);
+		TestGame.Type("frames 2");
+		Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+		return Dungeon.Instance;
+	}
+
+	static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
+	static Point Cell { get { return Player.GetComponent<GridTransform>().Position; } }
+
+	/// <summary>Puts the party on a grid cell, facing a way, as a finished move would.</summary>
+	static void Place(Point p, GridDirection facing)
+	{
+		var grid = Player.GetComponent<GridTransform>();
+		if (grid.Position != p) Dungeon.Instance.GetComponent<BlockGridManager>().MoveTo(grid, grid.Position, p);
+		Player.transform.position = new Vector3(p.X, 0, p.Y);
+		Player.transform.rotation = GridTransform.DirectionToQuaternion(facing);
+		grid.Direction = facing;
+		Player.GetComponent<BlockMoveController>().StopMoving();
+	}
+
+	static Point GridOf(Transform t) { return new Point(Mathf.RoundToInt(t.position.x), Mathf.RoundToInt(t.position.z)); }
+
+	static string Layout(Dungeon d)
+	{
+		return string.Join(";", d.StaticObjects.Cast<Transform>().Concat(d.DynamicObjects.Cast<Transform>()).Concat(d.Monsters.Cast<Transform>())
+			.Select(t => t.name + t.position));
+	}
+
+	[Fact]
+	public void OneSeedBuildsOneDungeonAndThePartyStartsAtTheEntrance()
+	{
+		Dungeon d = Enter();
+		string first = Layout(d);
+		Assert.Equal(GridOf(d.DynamicObjects.Cast<Transform>().First(t => t.name.StartsWith("Entrance"))), Cell);
+		d.BuildDungeon();
+		Assert.Equal(first, Layout(d));
+	}
+
+	[Fact]
+	public void WallsStopAStepAndOpenSidesLetItThrough()
+	{
+		Enter();
+		var mover = Player.GetComponent<BlockMoveController>();
+		Point start = Cell;
+		int blocked = 0, taken = 0;
+		foreach (GridDirection dir in new[] { GridDirection.North, GridDirection.East, GridDirection.South, GridDirection.West })
+		{
+			Place(start, dir);
+			Point ahead = start + GridTransform.DirectionToPoint(dir);
+			bool wall = !Dungeon.Instance.Map.IsPointReachable(new Point(ahead.X, Dungeon.Instance.Height - 1 - ahead.Y))
+				|| !Dungeon.Instance.Map.Neighbours(new Point(start.X, Dungeon.Instance.Height - 1 - start.Y)).Contains(new Point(ahead.X, Dungeon.Instance.Height - 1 - ahead.Y));
+			TestGame.Type("key W", "frames 15");
+			if (wall) { Assert.Equal(start, Cell); blocked++; }
+			else { Assert.Equal(ahead, Cell); taken++; }
+		}
+		Assert.True(blocked > 0 && taken > 0);
+	}
+
+	static T Object<T>(string name) where T : Component
+	{
+		return Dungeon.Instance.DynamicObjects.Cast<Transform>().Where(t => t.name == name + "(Clone)").Select(t => t.GetComponentInChildren<T>()).First();
+	}
+
+	/// <summary>A grid cell next to p that a party can stand on, and the way from it to p.</summary>
+	static Point Beside(Point p, out GridDirection facing)
+	{
+		Map map = Dungeon.Instance.Map;
+		int h = Dungeon.Instance.Height;
+		Point m = map.Neighbours(new Point(p.X, h - 1 - p.Y)).First();
+		Point g = new Point(m.X, h - 1 - m.Y);
+		facing = new[] { GridDirection.North, GridDirection.East, GridDirection.South, GridDirection.West }.First(d => g + GridTransform.DirectionToPoint(d) == p);
+		return g;
+	}
+
+	[Fact]
+	public void ALockedDoorOpensFromItsSwitchOnly()
+	{
+		var style = TestGame.Load<DungeonStyle>("Styles/Cave");
+		int seed = Enumerable.Range(1, 100).First(s => DungeonGenerator.Map.Generate(16, 16, s, style.Settings, style.Distribution).LockedDoors.Count > 0);
+		Dungeon d = Enter(seed);
+		var lk = d.Map.LockedDoors[0];
+		MovingDoor door = d.DynamicObjects.Cast<Transform>().Select(t => t.GetComponent<MovingDoor>()).First(m => m != null && m.TriggerId == lk.Trigger);
+		Switch lever = d.DynamicObjects.Cast<Transform>().Select(t => t.GetComponent<Switch>()).First(m => m != null && m.TriggerId == lk.Trigger);
+		Assert.True(door.Locked);
+
+		Host.Send(door.gameObject, "OnMouseUpAsButton");
+		Assert.False(door.IsOpen);
+		Place(new Point(lk.Key.X, d.Height - 1 - lk.Key.Y), GridDirection.North);
+		Host.Send(lever.gameObject, "OnMouseUpAsButton");
+
+		Assert.False(door.Locked);
+		Assert.True(door.IsOpen);
+		Assert.Equal(0.8f, ((BoxCollider)door.collider).center.y);
+	}
+
+	[Fact]
+	public void ATrapSpringsOnTheStepOntoItAndHurtsTheParty()
+	{
+		Enter();
+		Trap trap = Object<Trap>("SpikeTrap");
+		Party party = Game.Party;
+		int hp = party.LivingMembers.Sum(c => c.Stats.HP);
+
+		Place(trap.GetComponent<GridTransform>().Position, GridDirection.North);
+
+		Assert.True(trap.Sprung);
+		Assert.True(party.LivingMembers.Sum(c => c.Stats.HP) < hp);
+	}
+
+	[Fact]
+	public void AChestOpenedFromBesideItPaysOut()
+	{
+		Enter();
+		Treasure chest = Object<Treasure>("TreasureChestSm");
+		Point spot = Beside(chest.GetComponent<GridTransform>().Position, out GridDirection facing);
+		Place(spot, facing);
+		int gold = Game.World.Resources.Gold;
+
+		Host.Send(chest.gameObject, "OnMouseUpAsButton");
+		TestGame.Type("frames 2", "click ok", "frames 2");
+
+		Assert.True(Game.World.Resources.Gold > gold);
+		Assert.False(chest);
+	}
+
+	[Fact]
+	public void LeavingByTheEntranceAfterTheMonstersAreGoneCompletesTheMission()
+	{
+		Enter();
+		var cave = Game.World.Objects.OfType<DungeonWorldObject>().First(o => o.ActiveParty == 0);
+		Point entrance = Cell;
+		foreach (Transform group in Dungeon.Instance.Monsters.Cast<Transform>().ToList()) UnityEngine.Object.DestroyImmediate(group.gameObject);
+		TestGame.Type("key Space", "frames 15");
+		Assert.Equal("Mission Completed", GameObject.Find("AdventureManager").GetComponent<MissionManager>().GetMissionText());
+
+		Point away = Beside(entrance, out GridDirection facing);
+		Place(away, facing);
+		Place(entrance, facing);
+		TestGame.Type("key Space", "frames 15", "click Leave", "frames 3");
+
+		Assert.Equal(GameMode.World, Game.CurrentMode);
+		Assert.True(cave.Cleared);
+		Assert.True(Dungeon.Instance.Player == null, "the dungeon is taken down");
+	}
+
+	[Fact]
+	public void AMonsterInFrontStartsABattle()
+	{
+		Enter();
+		Transform group = Dungeon.Instance.Monsters.GetChild(0);
+		Point spot = Beside(Cell, out GridDirection facing);
+		var grid = group.GetComponent<GridTransform>();
+		Dungeon.Instance.GetComponent<BlockGridManager>().MoveTo(grid, grid.Position, spot);
+		group.position = new Vector3(spot.X, 0, spot.Y);
+		Place(Cell, (GridDirection)(((int)facing + 2) % 4));
+
+		TestGame.Type("key Space", "frames 15");
+
+		Assert.Equal(TurnManager.TurnModes.Battle, GameObject.Find("AdventureManager").GetComponent<TurnManager>().Mode);
+	}
+
+	[Fact]
+	public void AHealingVialFromTheHudHealsTheHeroItIsUsedOn()
+	{
+		Enter();
+		Creature priest = Game.Party.Members[2];
+		priest.Stats.HP = 3;
+
+		TestGame.Type("click 20 20", "click item", "click Healing Vial", "click Healing Vial", "click 20 80");
+
+		Assert.True(priest.Stats.HP > 3);
+		Assert.Equal(2, Game.Inventory.Count(i => i.Name == "Healing Vial"));
+	}
+}
