@@ -497,7 +497,7 @@ public class TurnManager : MonoBehaviour {
 					}
 
 					// Generate a random item based on level, which is based off of the monster class
-					ItemGenerator.GenerateRandomItem(minLevel, maxLevel);
+					items.Add(ItemGenerator.GenerateRandomItem(minLevel, maxLevel));
 				}
 
 				// roll for specific item drops

@@ -5,26 +5,26 @@ using Xunit;
 
 public class DungeonPlayTests
 {
-	/// <summary>The party enters a cave built from the seed.</summary>
-	static Dungeon Enter(int seed = 3)
+	/// <summary>The party enters a cave, built from the seed, from the world map.</summary>
+	internal static Dungeon Enter(int seed = 3)
 	{
 		TestGame.NewGame();
 		TestGame.Type("click ok");
 		var cave = Game.World.Objects.OfType<DungeonWorldObject>().First(d => d.Type.Name == "Cave");
 		cave.Seed = seed;
 		cave.Level = 1;
-		cave.ActiveParty = 0;
-		cave.EnterDungeon(Game.World.Parties[0]);
-		TestGame.Type("frames 2");
+		// The party stands on the cave; its button on the map opens the cave's dialog, ok enters.
+		Game.World.Parties[0].Position = cave.Position;
+		TestGame.Type("frames 1", "click 20 170", "click ok", "frames 2");
 		Assert.Equal(GameMode.Adventure, Game.CurrentMode);
 		return Dungeon.Instance;
 	}
 
-	static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
-	static Point Cell { get { return Player.GetComponent<GridTransform>().Position; } }
+	internal static GameObject Player { get { return GameObject.FindWithTag("Player"); } }
+	internal static Point Cell { get { return Player.GetComponent<GridTransform>().Position; } }
 
 	/// <summary>Puts the party on a grid cell, facing a way, as a finished move would.</summary>
-	static void Place(Point p, GridDirection facing)
+	internal static void Place(Point p, GridDirection facing)
 	{
 		var grid = Player.GetComponent<GridTransform>();
 		if (grid.Position != p) Dungeon.Instance.GetComponent<BlockGridManager>().MoveTo(grid, grid.Position, p);
@@ -78,7 +78,7 @@ public class DungeonPlayTests
 	}
 
 	/// <summary>A grid cell next to p that a party can stand on, and the way from it to p.</summary>
-	static Point Beside(Point p, out GridDirection facing)
+	internal static Point Beside(Point p, out GridDirection facing)
 	{
 		Map map = Dungeon.Instance.Map;
 		int h = Dungeon.Instance.Height;
@@ -159,19 +159,24 @@ public class DungeonPlayTests
 		Assert.True(Dungeon.Instance.Player == null, "the dungeon is taken down");
 	}
 
-	[Fact]
-	public void AMonsterInFrontStartsABattle()
+	/// <summary>Brings the first monster group in front of the party and passes a turn.</summary>
+	internal static PartyComponent MeetAMonster()
 	{
-		Enter();
 		Transform group = Dungeon.Instance.Monsters.GetChild(0);
 		Point spot = Beside(Cell, out GridDirection facing);
 		var grid = group.GetComponent<GridTransform>();
 		Dungeon.Instance.GetComponent<BlockGridManager>().MoveTo(grid, grid.Position, spot);
 		group.position = new Vector3(spot.X, 0, spot.Y);
 		Place(Cell, (GridDirection)(((int)facing + 2) % 4));
-
 		TestGame.Type("key Space", "frames 15");
+		return group.GetComponent<PartyComponent>();
+	}
 
+	[Fact]
+	public void AMonsterInFrontStartsABattle()
+	{
+		Enter();
+		MeetAMonster();
 		Assert.Equal(TurnManager.TurnModes.Battle, GameObject.Find("AdventureManager").GetComponent<TurnManager>().Mode);
 	}
 

@@ -105,7 +105,11 @@ public static class Scenes
 		new GameObject("Monsters").transform.parent = dungeon.transform;
 
 		GameObject adventure = new GameObject("AdventureManager");
-		adventure.AddComponent<BattleManager>();
+		Add<BattleManager>(adventure, b =>
+		{
+			b.BattleSkillMenu = Asset<BattleSkillUI>("Prefabs/BattleSkillMenu");
+			b.BattleItemMenu = Asset<BattleItemUI>("Prefabs/BattleItemMenu");
+		});
 		Add<TurnManager>(adventure, t => t.Dialog = Asset<AdventureDialog>("Prefabs/Dungeon/AdventureDialog"));
 		adventure.AddComponent<MissionManager>();
 
