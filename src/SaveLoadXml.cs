@@ -9,7 +9,7 @@ using UnityEngine;
 /// <summary>
 /// Saves the whole game as one XML file in the save folder: a slot is "save" and its number, the
 /// autosave "autosave". World objects are written each with its class, so loading makes the same
-/// subclass again; the links not saved are rebuilt by World.PostLoadSetup.
+/// subclass again; the links not saved are rebuilt, and a game saved in a dungeon goes back into it.
 /// </summary>
 public static class SaveLoadXml
 {
@@ -148,8 +148,30 @@ public static class SaveLoadXml
             Game.Stats = reader.Read<GameStats>();
             QuestManager.Quests = reader.Read<List<Quest>>();
         }
+        // Each lot's proxy follows its town in the list; the town's list of them is not saved.
+        Town town = null;
+        foreach (WorldObject wo in Game.World.Objects)
+        {
+            if (wo is Town)
+            {
+                town = (Town)wo;
+                town.Proxies = new List<TownProxy>();
+            }
+            else if (wo is TownProxy)
+            {
+                town.Proxies.Add((TownProxy)wo);
+            }
+        }
         Game.Party = null;
         Game.World.PostLoadSetup();
+
+        // A dungeon of the game that was running goes; one the saved game was in comes back.
+        Dungeon.Instance.DestroyDungeon();
         Game.SetMode(GameMode.World);
+        DungeonWorldObject visited = Game.World.Objects.OfType<DungeonWorldObject>().FirstOrDefault(d => d.ActiveParty != -1);
+        if (visited != null)
+        {
+            GameObject.Find("WorldUI").GetComponent<WorldUI>().LoadDungeon(Game.World.Parties[visited.ActiveParty], visited);
+        }
     }
 }

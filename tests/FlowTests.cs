@@ -57,4 +57,68 @@ public class FlowTests
 		Assert.Equal(8, Game.Inventory.Count);
 		Assert.Equal(GameMode.World, Game.CurrentMode);
 	}
+
+	[Fact]
+	public void ContinueOnTheMenuLoadsTheLastSlotAndAnotherVersionShowsNone()
+	{
+		TestGame.NewGame(5);
+		Game.World.Turn = 7;
+		SaveLoadXml.SaveGame(1);
+		byte[] terrain = Game.World.Terrain.Data;
+
+		// As after a restart: the menu scene again, reading the saved preferences.
+		Play.Start();
+		TestGame.Type("frames 1", "click Load");
+		Assert.Contains(Host.Drawn, d => d.Text == "Game\nDay 8, Small world");
+		TestGame.Type("click cancel", "click Continue", "frames 2");
+
+		Assert.Equal(7, Game.World.Turn);
+		Assert.Equal(terrain, Game.World.Terrain.Data);
+		Assert.Equal(GameMode.World, Game.CurrentMode);
+
+		PlayerPrefs.SetInt("Version", SaveData.Version + 1);
+		Play.Start();
+		TestGame.Type("frames 1", "click New Game");
+		Assert.Equal(2, Host.Drawn.Count(d => d.Text == "Empty Slot"));
+	}
+
+	[Fact]
+	public void ALoadedGameBuildsInItsTownsAgain()
+	{
+		TestGame.NewGame();
+		SaveLoadXml.SaveGameFile("autosave");
+		SaveLoadXml.LoadGameFile("autosave");
+		Town home = Game.World.Towns.First();
+		Assert.Equal(6, home.Proxies.Count);
+
+		Game.World.Resources.Gold = 5000;
+		Assert.NotNull(home.ConstructBuilding(BuildingType.FindType("Farm"), 2));
+		Assert.Equal("Farm", home.Buildings[2].Type.Name);
+	}
+
+	[Fact]
+	public void ADungeonSavedAndLoadedComesBackAsItWas()
+	{
+		DungeonPlayTests.Enter();
+		Trap trap = Dungeon.Instance.DynamicObjects.Cast<Transform>().Select(t => t.GetComponent<Trap>()).First(t => t != null);
+		Point trapCell = trap.GetComponent<GridTransform>().Position;
+		DungeonPlayTests.Place(trapCell, GridDirection.East);
+		int monsters = Dungeon.Instance.Monsters.childCount;
+		UnityEngine.Object.DestroyImmediate(Dungeon.Instance.Monsters.GetChild(0).gameObject);
+		int hp = Game.Party.Members[0].Stats.HP;
+
+		SaveLoadXml.SaveGame(0);
+		Game.NewGame();
+		SaveLoadXml.LoadGame(0);
+		TestGame.Type("frames 2");
+
+		Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+		Assert.Equal(trapCell, DungeonPlayTests.Cell);
+		Assert.Equal(GridDirection.East, DungeonPlayTests.Player.GetComponent<GridTransform>().Direction);
+		Assert.Equal(monsters - 1, Dungeon.Instance.Monsters.childCount);
+		Trap loaded = Dungeon.Instance.DynamicObjects.Cast<Transform>().Select(t => t.GetComponent<Trap>()).First(t => t != null && t.GetComponent<GridTransform>().Position == trapCell);
+		Assert.True(loaded.Sprung);
+		Assert.True(Dungeon.Instance.GetComponent<BlockGridManager>().HasVisited(trapCell));
+		Assert.Equal(hp, Game.Party.Members[0].Stats.HP);
+	}
 }
