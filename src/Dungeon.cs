@@ -480,7 +480,8 @@ public class Dungeon : MonoBehaviour
             }
             else
             {
-                XmlWriterEx.Write(writer, GridDirection.North);
+                // Objects without a grid place, such as doors, keep their turn as a direction.
+                XmlWriterEx.Write(writer, GridTransform.QuaternionToDirection(part.rotation));
             }
 
             // Components

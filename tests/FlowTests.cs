@@ -106,6 +106,8 @@ public class FlowTests
 		int monsters = Dungeon.Instance.Monsters.childCount;
 		UnityEngine.Object.DestroyImmediate(Dungeon.Instance.Monsters.GetChild(0).gameObject);
 		int hp = Game.Party.Members[0].Stats.HP;
+		string Doors() => string.Join(";", Dungeon.Instance.DynamicObjects.Cast<Transform>().Where(t => t.GetComponent<MovingDoor>() != null).Select(t => t.position + "" + t.forward));
+		string doors = Doors();
 
 		SaveLoadXml.SaveGame(0);
 		Game.NewGame();
@@ -120,5 +122,6 @@ public class FlowTests
 		Assert.True(loaded.Sprung);
 		Assert.True(Dungeon.Instance.GetComponent<BlockGridManager>().HasVisited(trapCell));
 		Assert.Equal(hp, Game.Party.Members[0].Stats.HP);
+		Assert.Equal(doors, Doors());
 	}
 }
