@@ -33,7 +33,8 @@ public class DebugUI : MonoBehaviour
             GameUI.Label(new Rect(x + 50, 74, 300, 20), GameUI.MousePosition.ToString());
 
             var cx = Screen.width/2;
-            var cy = GameUI.RealScreenToGame(Vector3.zero).y + GameUI.ButtonSpacing;
+            // The top of the screen: real screen positions count up from the bottom.
+            var cy = GameUI.RealScreenToGame(new Vector3(0, Screen.height, 0)).y + GameUI.ButtonSpacing;
 
             if (Game.CurrentMode == GameMode.World)
             {

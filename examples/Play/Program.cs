@@ -28,7 +28,7 @@ public static class Play
 
 	public static void Run(TextReader input, TextWriter output)
 	{
-		output.WriteLine("Commands: click TEXT | click X Y | rclick X Y | key NAME | tap OBJECT | frames N | quit");
+		output.WriteLine("Commands: click TEXT | click X Y | rclick X Y | key NAME | tap OBJECT | menu OBJECT ITEM | frames N | quit");
 		Step(1, output);
 		string line;
 		while ((line = input.ReadLine()) != null)
@@ -87,6 +87,14 @@ public static class Play
 				.OrderBy(g => player == null ? 0 : Vector3.Distance(g.transform.position, player.transform.position))
 				.FirstOrDefault() ?? throw new ArgumentException("no object " + arg);
 			if (!Host.Send(go, "OnMouseUpAsButton")) throw new ArgumentException(arg + " takes no taps");
+			return Settle;
+		case "menu":
+			// A script's ContextMenu item (or method) on a scene object, as the editor runs it.
+			string[] target = arg.Split(' ', 2);
+			GameObject rig = GameObject.Find(target[0]) ?? throw new ArgumentException("no object " + target[0]);
+			MethodInfo item = rig.GetComponents<MonoBehaviour>().SelectMany(b => b.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+				.FirstOrDefault(m => m.Name == target[1] || m.GetCustomAttribute<ContextMenu>()?.menuItem == target[1]) ?? throw new ArgumentException(target[0] + " has no " + target[1]);
+			item.Invoke(rig.GetComponent(item.DeclaringType), null);
 			return Settle;
 		case "frames":
 			return int.Parse(arg);

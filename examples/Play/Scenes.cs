@@ -117,6 +117,20 @@ public static class Scenes
 		camera.AddComponent<Camera>();
 		camera.AddComponent<AudioListener>();
 		camera.AddComponent<BlockCameraController>();
+		Add<CameraOrbiter>(camera, o => o.enabled = false);
+
+		// The generator rigs, run by the menu command.
+		Add<WorldRandomizer>(new GameObject("WorldRandomizer"), r =>
+		{
+			r.ShowMap = true;
+			r.WorldSettings = new GameWorldSettings { Id = 1, WorldSize = GameWorldSize.Small };
+			r.WorldTextures = Asset<TextureAtlas>("Atlases/World");
+		});
+		Add<DungeonRandomizer>(new GameObject("DungeonRandomizer"), r =>
+		{
+			r.enabled = false;
+			r.Styles = new[] { Asset<DungeonStyle>("Styles/Cave"), Asset<DungeonStyle>("Styles/Stone") };
+		});
 
 		Add<MessageLog>(new GameObject("MessageLog"), log =>
 		{
@@ -137,6 +151,7 @@ public static class Scenes
 		});
 		game.AddComponent<PortraitManager>();
 		UserInterface(game);
+		game.AddComponent<DebugUI>();
 		game.AddComponent<GameController>();
 	}
 }

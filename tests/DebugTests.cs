@@ -1,0 +1,41 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class DebugTests
+{
+	[Fact]
+	public void TheDebugPanelAddsGoldAndLevelsUpEveryParty()
+	{
+		TestGame.NewGame();
+		TestGame.Type("click ok", "key F12");
+		Assert.Contains(Host.Drawn, d => d.Text == "Day 1");
+		int gold = Game.World.Resources.Gold;
+		Creature mage = Game.World.Parties[0].Party.Members[3];
+
+		TestGame.Type("click Gold", "click Lv Up");
+
+		Assert.Equal(gold + 1000, Game.World.Resources.Gold);
+		Assert.Equal(2, mage.Level);
+		Assert.Contains(mage.Skills, s => s.Name == "Light");
+		TestGame.Type("key F12");
+		Assert.DoesNotContain(Host.Drawn, d => d.Text == "Gold");
+	}
+
+	[Fact]
+	public void TheWorldRigGeneratesFromItsSeedAndDrawsTheMap()
+	{
+		TestGame.NewGame(9);
+		TestGame.Type("click ok", "menu WorldRandomizer Generate");
+		var rig = GameObject.Find("WorldRandomizer").GetComponent<WorldRandomizer>();
+		byte[] first = Game.World.Terrain.Data;
+		Assert.Equal(66, rig.WorldMap.width);
+		Assert.Contains(Host.Drawn, d => d.Kind == "Texture" && d.Rect.width == 66 && d.Rect.height == 63);
+
+		TestGame.Type("menu WorldRandomizer Generate");
+		Assert.Equal(first, Game.World.Terrain.Data);
+		// Two pixels a tile, in the colour of its terrain: water is the ocean blue.
+		Point water = Game.World.Terrain.TileLocations.First(p => Game.World.Terrain[p] == (byte)TerrainType.Water);
+		Assert.Equal((Color)new Color32(0, 38, 255, 255), rig.WorldMap.GetPixel(water.X * 2 + 1, water.Y));
+	}
+}
