@@ -42,12 +42,12 @@ public class BattleTests
 		DungeonPlayTests.Enter();
 		DungeonPlayTests.MeetAMonster();
 		Creature priest = Game.Party.Members[2];
-		priest.Stats.HP = 2;
+		int hurt = priest.Stats.HP = priest.Stats.MaxHP / 2;
 		for (int i = 0; i < 100 && !HerosTurn; i++) TestGame.Type("frames 1");
 
 		TestGame.Type("click item", "click Healing Vial", "click Healing Vial", "frames 3", "click 20 80", "frames 20");
 
-		Assert.True(priest.Stats.HP > 2);
+		Assert.True(priest.Stats.HP > hurt);
 		Assert.Equal(2, Game.Inventory.Count(i => i.Name == "Healing Vial"));
 	}
 

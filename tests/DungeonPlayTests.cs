@@ -16,6 +16,8 @@ public class DungeonPlayTests
 		// The party stands on the cave; its button on the map opens the cave's dialog, ok enters.
 		Game.World.Parties[0].Position = cave.Position;
 		TestGame.Type("frames 1", "click 20 170", "click ok", "frames 2");
+		// The build reseeds from the clock when done; the tests' rolls repeat from here.
+		UnityEngine.Random.seed = seed;
 		Assert.Equal(GameMode.Adventure, Game.CurrentMode);
 		return Dungeon.Instance;
 	}

@@ -80,21 +80,6 @@ namespace UnityEngine
 		public Transform transform { get { return m_transform; } }
 		public bool activeSelf { get { return m_activeSelf; } }
 		public bool activeInHierarchy { get { return m_activeSelf && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy); } }
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-
-		public void SetActive(bool value)
-		{
-			if (m_activeSelf == value) return;
-			m_activeSelf = value;
-			foreach (GameObject g in m_transform.Tree())
-			{
-				foreach (Behaviour b in g.m_components.OfType<Behaviour>().ToList())
-				{
-					if (value) Scene.Wake(b);
-					else if (b.enabled && g.m_inScene) Scene.Call(b, "OnDisable");
-				}
-			}
-		}
 
 		internal void Attach(Component c)
 		{
@@ -259,8 +244,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-
-		public Transform Find(string name) { return FindChild(name); }
 
 		public Vector3 position
 		{

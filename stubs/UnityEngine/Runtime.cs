@@ -111,7 +111,7 @@ namespace UnityEngine
 					if (t >= 0 && t <= best)
 					{
 						best = t;
-						hitInfo = new RaycastHit { collider = box, distance = t, point = origin + d * t };
+						hitInfo = new RaycastHit { collider = box, distance = t };
 					}
 				}
 			}
