@@ -15,6 +15,11 @@ public class FlowController : MonoBehaviour
     /// The world map's tiles and icons.
     /// </summary>
     public TextureAtlas WorldTextures;
+    /// <summary>
+    /// The dungeon a loaded game was saved in. It is entered in the first Update after the load,
+    /// when the world map has started, so that its Start does not drop the dungeon's interaction.
+    /// </summary>
+    public DungeonWorldObject LoadedDungeon;
 
     void Awake()
     {
@@ -25,6 +30,15 @@ public class FlowController : MonoBehaviour
         }
         Instance = this;
         DontDestroyOnLoad(gameObject);
+    }
+
+    void Update()
+    {
+        if (LoadedDungeon != null)
+        {
+            GameObject.Find("WorldUI").GetComponent<WorldUI>().LoadDungeon(Game.World.Parties[LoadedDungeon.ActiveParty], LoadedDungeon);
+            LoadedDungeon = null;
+        }
     }
 
     /// <summary>

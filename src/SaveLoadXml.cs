@@ -165,13 +165,10 @@ public static class SaveLoadXml
         Game.Party = null;
         Game.World.PostLoadSetup();
 
-        // A dungeon of the game that was running goes; one the saved game was in comes back.
+        // A dungeon of the game that was running goes; one the saved game was in comes back once
+        // the world map has started.
         Dungeon.Instance.DestroyDungeon();
         Game.SetMode(GameMode.World);
-        DungeonWorldObject visited = Game.World.Objects.OfType<DungeonWorldObject>().FirstOrDefault(d => d.ActiveParty != -1);
-        if (visited != null)
-        {
-            GameObject.Find("WorldUI").GetComponent<WorldUI>().LoadDungeon(Game.World.Parties[visited.ActiveParty], visited);
-        }
+        FlowController.Instance.LoadedDungeon = Game.World.Objects.OfType<DungeonWorldObject>().FirstOrDefault(d => d.ActiveParty != -1);
     }
 }

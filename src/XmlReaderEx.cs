@@ -39,7 +39,7 @@ public static class XmlReaderEx
             }
             return (T)ReadSerializable(reader, (IXmlSerializable)Activator.CreateInstance(typeof(T)));
         }
-        FieldInfo list = typeof(T).GetFields().FirstOrDefault(f => f.GetCustomAttributes<XmlElementAttribute>().Any());
+        FieldInfo list = ElementList(typeof(T));
         if (list != null)
         {
             return (T)ReadElementList(reader, typeof(T), list);
@@ -64,9 +64,14 @@ public static class XmlReaderEx
     }
 
     /// <summary>
-    /// A class holding a list of IXmlSerializable items, one element each, named by the field's
-    /// XmlElement attributes.
+    /// The field of a class holding a list of IXmlSerializable items, one element each, named by
+    /// the field's XmlElement attributes; null for any other class.
     /// </summary>
+    public static FieldInfo ElementList(Type type)
+    {
+        return type.GetFields().FirstOrDefault(f => f.GetCustomAttributes<XmlElementAttribute>().Any());
+    }
+
     private static object ReadElementList(XmlReader reader, Type type, FieldInfo field)
     {
         object result = Activator.CreateInstance(type);
@@ -94,6 +99,21 @@ public static class XmlWriterEx
 
     public static void Write<T>(this XmlWriter writer, T value)
     {
-        XmlReaderEx.Serializer(typeof(T)).Serialize(writer, value, s_noNamespaces);
+        FieldInfo list = XmlReaderEx.ElementList(typeof(T));
+        if (list == null)
+        {
+            XmlReaderEx.Serializer(typeof(T)).Serialize(writer, value, s_noNamespaces);
+            return;
+        }
+        // Each item under the element name of its own class, as ReadElementList reads it; as
+        // XmlSerializer does, an empty entry is left out.
+        writer.WriteStartElement(typeof(T).Name);
+        foreach (IXmlSerializable item in ((IList)list.GetValue(value)).OfType<IXmlSerializable>())
+        {
+            writer.WriteStartElement(list.GetCustomAttributes<XmlElementAttribute>().First(a => a.Type == item.GetType()).ElementName);
+            item.WriteXml(writer);
+            writer.WriteEndElement();
+        }
+        writer.WriteEndElement();
     }
 }

@@ -87,9 +87,18 @@ public class FlowTests
 	{
 		TestGame.NewGame();
 		SaveLoadXml.SaveGameFile("autosave");
+		int gold = Game.World.Resources.Gold;
+		Game.World.NextTurn();
+		int paid = Game.World.Resources.Gold - gold;
 		SaveLoadXml.LoadGameFile("autosave");
 		Town home = Game.World.Towns.First();
 		Assert.Equal(6, home.Proxies.Count);
+		// Each building comes back as its kind: the hall with its recruits, the lots empty.
+		Assert.NotEmpty(Assert.IsType<BuildingTownHall>(home.Buildings[0]).Recruits);
+		Assert.All(home.Buildings.Skip(1), b => Assert.IsType<BuildingEmpty>(b));
+		gold = Game.World.Resources.Gold;
+		Game.World.NextTurn();
+		Assert.Equal(paid, Game.World.Resources.Gold - gold);
 
 		Game.World.Resources.Gold = 5000;
 		Assert.NotNull(home.ConstructBuilding(BuildingType.FindType("Farm"), 2));
@@ -123,5 +132,23 @@ public class FlowTests
 		Assert.True(Dungeon.Instance.GetComponent<BlockGridManager>().HasVisited(trapCell));
 		Assert.Equal(hp, Game.Party.Members[0].Stats.HP);
 		Assert.Equal(doors, Doors());
+	}
+
+	[Fact]
+	public void AGameContinuedInsideADungeonEndsItsAdventureOnTheMap()
+	{
+		DungeonPlayTests.Enter();
+		SaveLoadXml.SaveGame(1);
+		// As after a restart: the menu scene again, and Continue.
+		Play.Start();
+		TestGame.Type("frames 1", "click Continue", "frames 2");
+		Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+
+		foreach (Creature c in Game.Party.ActiveMembers) c.Stats.HP = 0;
+		TestGame.Type("key Space", "frames 15");
+
+		Assert.Equal(GameMode.World, Game.CurrentMode);
+		Assert.Contains(Host.Drawn, d => d.Text == "Defeat!");
+		Assert.DoesNotContain(Host.Drawn, d => d.Text == "A World To Explore");
 	}
 }
