@@ -192,20 +192,23 @@ public class BuildingTownHall : Building
     {
       ui.enabled = true;
     };
-    // The Upgrade button below is drawn only on this call, so it shows at most once per selection.
+    // The Upgrade button below is drawn by the hall's screen on each of its GUI calls.
     ui.enabled = false;
-
-    // Upgrade button
-    if (CanUpgrade())
+    newGuildUI.GetComponent<GuildUI>().OnGuiCallback = () =>
     {
-      if (GameUI.Button(
-        GameUI.ButtonSpacing,
-        240 - GameUI.ButtonHeight * 1 - GameUI.ButtonSpacing * 1,
-        "Upgrade"))
+      // Upgrade button
+      if (CanUpgrade())
       {
-        ui.UpgradeBuilding(this);
+        if (GameUI.Button(
+          GameUI.ButtonSpacing,
+          240 - GameUI.ButtonHeight * 1 - GameUI.ButtonSpacing * 1,
+          "Upgrade"))
+        {
+          ui.UpgradeBuilding(this);
+        }
       }
-    }
+      return false;
+    };
 
     return true;
   }

@@ -294,14 +294,17 @@ public class GuildUI
 			}			
 		}
 		
-		// Draw OK button
-		if (GameUI.Button(320.0f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240.0f - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok))
+		// Draw OK button; the building's own controls (the hall's Upgrade) close it the same way
+		// when they return true.
+		if (GameUI.Button(320.0f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240.0f - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok)
+			|| (OnGuiCallback != null && OnGuiCallback()))
 		{
 			// Establish the party
 			if (Party != null && Party.Party.IsEmpty)
 			{
 				// Cool party you got there, man!
 				Game.World.DisassembleParty(Party, Town);
+				Party = null;
 			}
 			
 			// Fire done

@@ -95,16 +95,25 @@ public class Party
         AddToParty(c, slot);
     }
 
+    /// <summary>
+    /// A null creature empties the slot.
+    /// </summary>
     public void AddToParty(Creature c, int slot)
     {
         Members[slot] = c;
-        c.Party = this;
+        if (c != null)
+        {
+            c.Party = this;
+        }
     }
 
+    /// <summary>
+    /// Nothing to remove for an empty slot (null).
+    /// </summary>
     public void RemoveFromParty(Character c)
     {
         int slot = Members.IndexOf(c);
-        if (slot != -1)
+        if (c != null && slot != -1)
         {
             Members[slot] = null;
             c.Party = null;

@@ -369,8 +369,9 @@ public class TabbedStoreUI : BuildingDialogUI
                 if (GameUI.Button(tabX, tabY, tab.Name, CurrentTab != tab))
                 {
                     CurrentTab = tab;
-                    // Returns at once after switching so the rest of this frame does not draw with
-                    // the old tab's indices.
+                    // The old tab's selection goes, and this returns at once after switching so the
+                    // rest of this frame does not draw with the old tab's indices.
+                    m_selectedStoreItem = -1;
                     return;
                 }
 

@@ -56,6 +56,12 @@ public class TownTests
 		Assert.DoesNotContain(Host.Drawn, d => d.Text == "Upgrade");
 		Assert.Contains(Host.Drawn, d => d.Text.Contains("60 Gold"));
 
+		// The hall's screen offers its upgrade too.
+		Game.World.Resources.Gold += 1000;
+		TestGame.Type("click ok", "tap Crystal Hall", "click Upgrade");
+		Assert.Equal(1, town.Buildings[0].Level);
+		Assert.Equal(200, Game.World.Resources.Gold);
+
 		// Short of resources, nothing more can be built either.
 		TestGame.Type("click ok", "tap EmptyLot");
 		Assert.DoesNotContain(Host.Drawn, d => d.Kind == "Button" && d.Text == "Build");
@@ -75,6 +81,13 @@ public class TownTests
 		TestGame.Type("click Life Potion", "click Sell");
 		Assert.Equal(gold - dagger.Price + 100 / 3, Game.World.Resources.Gold);
 		Assert.Equal(2, Game.Inventory.Count(i => i.Name == "Life Potion"));
+
+		// A tab switch drops the other tab's choice, so Buy (top right) buys nothing.
+		TestGame.Type("click ok");
+		Build(1);
+		int count = Game.Inventory.Count;
+		TestGame.Type("tap Mage Guild", "click 120 25", "click Rings", "click 298 22");
+		Assert.Equal(count, Game.Inventory.Count);
 	}
 
 	[Fact]
@@ -99,6 +112,13 @@ public class TownTests
 		Assert.Equal(5, town.Heroes.Count(h => h != null));
 		TestGame.Type("click Create Party");
 		Assert.Single(Game.World.Parties);
+
+		// Fill the new party from the town, move one back into an empty town slot, and close.
+		TestGame.Type("click 120 28", "click 28 28", "click 164 28", "click 72 28", "click 72 28", "click 120 28", "click ok");
+		Assert.Equal(new[] { rogue }, Game.World.Parties[0].Party.ActiveMembers);
+		Assert.Equal(4, town.Heroes.Count(h => h != null));
+		TestGame.Type("click world");
+		Assert.Contains(Host.Drawn, d => d.Texture == "portrait_Human_Male_Rogue");
 	}
 
 	[Fact]
