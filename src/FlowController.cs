@@ -30,6 +30,7 @@ public class FlowController : MonoBehaviour
         }
         Instance = this;
         DontDestroyOnLoad(gameObject);
+        AudioListener.volume = PlayerPrefs.GetFloat("Volume", 1);
     }
 
     void Update()

@@ -556,7 +556,8 @@ public class World
 
     public bool IsTileVisible(Point p)
     {
-        return (TileState[(p.X) + (Width) * p.Y] != (byte)WorldTileState.Hidden);
+        // A point off the map is no tile.
+        return Tiles.IsPointValid(p) && (TileState[(p.X) + (Width) * p.Y] != (byte)WorldTileState.Hidden);
     }
 
     /// <summary>
@@ -599,8 +600,8 @@ public class World
     }
 
     /// <summary>
-    /// Starts at a random point about distance away and random-walks until it finds a tile with
-    /// nonzero terrain and no object; it restarts when it leaves the map. It loops forever if no
+    /// Starts at a random point about distance away and random-walks until it finds a tile of land
+    /// (neither water nor void) with no object; it restarts when it leaves the map. It loops forever if no
     /// such tile can be reached.
     /// </summary>
     public Point FindEmptyTile(Point closeTo, int distance)
@@ -614,7 +615,7 @@ public class World
         Point stack = closeTo + new Point((int)rx, (int)ry);
         Point st = stack;
 
-        while (Terrain[st] == 0 || Objects.FindIndex(o => o.Position == st) != -1)
+        while (Terrain[st] == 0 || Terrain[st] == (byte)TerrainType.Void || Objects.FindIndex(o => o.Position == st) != -1)
         {
             st.X += UnityEngine.Random.Range(-1, 2);
             st.Y += UnityEngine.Random.Range(-1, 2);

@@ -9,6 +9,8 @@ public class DebugTests
 	{
 		TestGame.NewGame();
 		TestGame.Type("click ok", "key F12");
+		// The whole map in view: the panel, drawn over it, takes its clicks first.
+		System.Array.Fill(Game.World.TileState, (byte)WorldTileState.Visible);
 		Assert.Contains(Host.Drawn, d => d.Text == "Day 1");
 		int gold = Game.World.Resources.Gold;
 		Creature mage = Game.World.Parties[0].Party.Members[3];

@@ -13,6 +13,38 @@ public class WorldPlayTests
 	}
 
 	[Fact]
+	public void TheViewScrollsAndZoomsAndAClickOnATileSelectsWhatStandsThere()
+	{
+		StartOnTheMap();
+		WorldUI ui = GameObject.Find("WorldUI").GetComponent<WorldUI>();
+		float y = ui.View.y;
+		TestGame.Type("key W", "key Minus", "frames 10", "key Minus", "frames 10");
+		Assert.True(ui.View.y < y);
+		Assert.Equal(0.25f, GameObject.Find("World Renderer").GetComponent<HexTileRenderer>().Magnification);
+
+		// Past the map's edge is no tile: the map goes on, with the button of the party's place.
+		TestGame.Type("click 1 1");
+		Assert.Contains(Host.Drawn, d => d.Kind == "Button" && d.Rect.x == 4 && d.Rect.y == 156);
+
+		DungeonWorldObject cave = Game.World.Objects.OfType<DungeonWorldObject>().First();
+		Game.World.RemoveShroud(cave.Position, 0, false);
+		TestGame.Type("click " + TestGame.Tile(cave.Position));
+		Assert.Same(cave, ui.SelectedObject);
+	}
+
+	[Fact]
+	public void APlaceIsFoundOnlyWhereAPartyCanGo()
+	{
+		WorldParty party = StartOnTheMap();
+		World world = Game.World;
+		// Only the land near the town stays; the rest of the island is void.
+		foreach (Point p in world.Terrain.TileLocations.Where(p => world.Terrain[p] != 0 && PointEx.DistanceSqr(p, party.Position) > 9).ToList())
+			world.Terrain[p] = (byte)TerrainType.Void;
+		for (int i = 0; i < 10; i++)
+			Assert.NotNull(world.Pather.GetPath(party.Position, world.FindEmptyTile(party.Position, 6), world.TileCosts));
+	}
+
+	[Fact]
 	public void ARoutedPartyWalksToItsTileSpendingItsMovement()
 	{
 		WorldParty party = StartOnTheMap();

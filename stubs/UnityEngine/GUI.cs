@@ -204,8 +204,9 @@ namespace UnityEngine
 			Vector2 m = Event.current == null ? new Vector2(0, 0) : Mouse();
 			if (Hit(r, EventType.MouseDown) || Hit(r, EventType.MouseUp))
 			{
+				// The thumb (size long) is centred where the click falls, as when it is dragged there.
 				float t = horizontal ? (m.x - r.x) / r.width : (m.y - r.y) / r.height;
-				value = from + (to - size - from) * Mathf.Clamp01(t);
+				value = Mathf.Clamp(from + (to - from) * t - size / 2, from, to - size);
 			}
 			return value;
 		}

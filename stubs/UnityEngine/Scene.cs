@@ -102,8 +102,10 @@ namespace UnityEngine
 		internal static void Gui(Event e)
 		{
 			var receivers = Live().Where(b => b.enabled && b.m_started && HasMethod(b, "OnGUI")).ToList();
-			// Input reaches the front-most scripts (lowest GUI.depth) first; repaint draws back to front.
-			receivers = e.type == EventType.Repaint ? receivers.OrderByDescending(b => b.m_guiDepth).ToList() : receivers.OrderBy(b => b.m_guiDepth).ToList();
+			// Repaint draws back to front (highest GUI.depth first, then in scene order); input reaches
+			// the front-most scripts first, in the reverse order.
+			receivers = receivers.OrderByDescending(b => b.m_guiDepth).ToList();
+			if (e.type != EventType.Repaint) receivers.Reverse();
 			foreach (Behaviour b in receivers)
 			{
 				if (!b || !b.enabled) continue;
