@@ -687,6 +687,10 @@ public class BattleManager : MonoBehaviour {
 		Player.GetComponent<PlayerHud>().OnSelectionCancel -= new System.Action(PlayerTargetCancel);
 		MessageLog.ClearStatus();
 
+		// A cancelled item goes back into the inventory
+		if (m_selectedSkill is UseItemSkill)
+			Game.Inventory.Add(((UseItemSkill)m_selectedSkill).Item);
+
 		// Choose action again
 		m_selectedSkill = null;
 		m_selectedTargets = null;

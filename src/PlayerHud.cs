@@ -535,12 +535,14 @@ public class PlayerHud : MonoBehaviour
     item.OnUsed += (innerItem) =>
     {
       UsableItem usableItem = (UsableItem)innerItem;
-      // The item is removed from the inventory before its skill runs, including for friend skills
-      // that are still waiting on a target.
+      // The item is removed from the inventory before its skill runs; a friend skill still waiting
+      // on a target gives it back when that choice is cancelled.
       Game.Inventory.Remove (usableItem);
       Skill skill = usableItem.Skill;
       UseSkill (activePlayer, skill, usableItem.SkillLevel, null, string.Format ("{0} used {1}", activePlayer.Name, usableItem.Name),
                string.Format ("{0} used {1} on ", activePlayer.Name, usableItem.Name) + "{0}");
+      if (Mode == PlayerHudMode.Target)
+        OnSelectionCancel += () => Game.Inventory.Add (usableItem);
     };
     item.OnCancel += () =>
     {

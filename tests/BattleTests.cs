@@ -45,6 +45,9 @@ public class BattleTests
 		int hurt = priest.Stats.HP = priest.Stats.MaxHP / 2;
 		for (int i = 0; i < 100 && !HerosTurn; i++) TestGame.Type("frames 1");
 
+		// A cancelled choice of target keeps the vial.
+		TestGame.Type("click item", "click Healing Vial", "click Healing Vial", "frames 3", "click cancel", "frames 3");
+		Assert.Equal(3, Game.Inventory.Count(i => i.Name == "Healing Vial"));
 		TestGame.Type("click item", "click Healing Vial", "click Healing Vial", "frames 3", "click 20 80", "frames 20");
 
 		Assert.True(priest.Stats.HP > hurt);

@@ -6,15 +6,16 @@ using Xunit;
 public class DungeonPlayTests
 {
 	/// <summary>The party enters a cave, built from the seed, from the world map.</summary>
-	internal static Dungeon Enter(int seed = 3)
+	internal static Dungeon Enter(int seed = 3, string type = "Cave")
 	{
 		TestGame.NewGame();
 		TestGame.Type("click ok");
-		var cave = Game.World.Objects.OfType<DungeonWorldObject>().First(d => d.Type.Name == "Cave");
+		var cave = Game.World.Objects.OfType<DungeonWorldObject>().First(d => d.Type.Name == type);
 		cave.Seed = seed;
 		cave.Level = 1;
-		// The party stands on the cave; its button on the map opens the cave's dialog, ok enters.
+		// The party stands on the cave, the land around it uncovered; its button on the map opens the cave's dialog, ok enters.
 		Game.World.Parties[0].Position = cave.Position;
+		Game.World.RemoveShroud(cave.Position, 1, false);
 		TestGame.Type("frames 1", "click 20 170", "click ok", "frames 2");
 		// The build reseeds from the clock when done; the tests' rolls repeat from here.
 		UnityEngine.Random.seed = seed;
@@ -161,6 +162,21 @@ public class DungeonPlayTests
 		Assert.True(Dungeon.Instance.Player == null, "the dungeon is taken down");
 	}
 
+	[Fact]
+	public void AStoneDungeonStartsWithItsExitDoorBehindTheParty()
+	{
+		Enter(type: "Tower");
+		ExitDoor door = Object<ExitDoor>("ExitDoor");
+		TestGame.Type("key Q", "frames 10", "key Q", "frames 10");
+
+		Host.Send(door.gameObject, "OnMouseUpAsButton");
+		TestGame.Type("frames 1", "click Stay", "frames 1");
+		Assert.Equal(GameMode.Adventure, Game.CurrentMode);
+		Host.Send(door.gameObject, "OnMouseUpAsButton");
+		TestGame.Type("frames 1", "click Leave", "frames 3");
+		Assert.Equal(GameMode.World, Game.CurrentMode);
+	}
+
 	/// <summary>Brings the first monster group in front of the party and passes a turn.</summary>
 	internal static PartyComponent MeetAMonster()
 	{
@@ -189,7 +205,10 @@ public class DungeonPlayTests
 		Creature priest = Game.Party.Members[2];
 		priest.Stats.HP = 3;
 
-		TestGame.Type("click 20 20", "click item", "click Healing Vial", "click Healing Vial", "click 20 80");
+		// A cancelled choice of target keeps the vial.
+		TestGame.Type("click 20 20", "click item", "click Healing Vial", "click Healing Vial", "click cancel");
+		Assert.Equal(3, Game.Inventory.Count(i => i.Name == "Healing Vial"));
+		TestGame.Type("click item", "click Healing Vial", "click Healing Vial", "click 20 80");
 
 		Assert.True(priest.Stats.HP > 3);
 		Assert.Equal(2, Game.Inventory.Count(i => i.Name == "Healing Vial"));
