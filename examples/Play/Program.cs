@@ -29,7 +29,7 @@ public static class Play
 	public static void Run(TextReader input, TextWriter output)
 	{
 		output.WriteLine("Commands: click TEXT | click X Y | rclick X Y | key NAME | tap OBJECT | menu OBJECT ITEM | frames N | quit");
-		Step(1, output);
+		Step(1, output, Host.Log.Count);
 		string line;
 		while ((line = input.ReadLine()) != null)
 		{
@@ -38,7 +38,9 @@ public static class Play
 			if (line == "quit") break;
 			try
 			{
-				Step(Command(line), output);
+				// What the command itself logs is shown too.
+				int logged = Host.Log.Count;
+				Step(Command(line), output, logged);
 			}
 			catch (Exception e)
 			{
@@ -103,16 +105,18 @@ public static class Play
 		}
 	}
 
-	static void Step(int frames, TextWriter output)
+	static void Step(int frames, TextWriter output, int logged)
 	{
-		int logged = Host.Log.Count;
 		for (int i = 0; i < frames; i++) Host.Frame();
 		output.WriteLine("--- screen");
 		string view = View();
 		if (view != null) output.WriteLine(view);
-		string last = null;
 		List<string> run = new List<string>();
-		foreach (string line in Screen().Select(Describe).Concat(new string[] { null }))
+		// A label's shadow is drawn just before it, one unit down and right, and reads the same.
+		List<GUI.Drawn> drawn = Screen().ToList();
+		var shown = drawn.Where((d, i) => !(d.Kind == "Label" && i + 1 < drawn.Count && drawn[i + 1].Kind == "Label" && drawn[i + 1].Text == d.Text
+			&& drawn[i + 1].Rect.x == d.Rect.x - 1 && drawn[i + 1].Rect.y == d.Rect.y - 1));
+		foreach (string line in shown.Select(Describe).Concat(new string[] { null }))
 		{
 			// A run of pictures from one texture, such as the map, is one line: each picture that
 			// repeats with its count, the others with their place.
@@ -134,9 +138,7 @@ public static class Play
 				run.Add(line);
 				continue;
 			}
-			// A label's shadow, drawn just before it, reads the same.
-			if (!(line.StartsWith("Label ") && last != null && line.Split(" at ")[0] == last.Split(" at ")[0])) output.WriteLine(line);
-			last = line;
+			output.WriteLine(line);
 		}
 		if (Host.Drawn.Count == 0) output.WriteLine("(nothing drawn)");
 		foreach (string l in Host.Log.Skip(logged)) output.WriteLine("log: " + l);
@@ -144,17 +146,16 @@ public static class Play
 
 	/// <summary>
 	/// What the GUI drew, and the main menu's buttons, which are scene objects under the menu's
-	/// hit rects rather than GUI controls.
+	/// hit rects rather than GUI controls: those the menu has put in front of the camera.
 	/// </summary>
 	static IEnumerable<GUI.Drawn> Screen()
 	{
 		GameObject go = GameObject.Find("MainMenu");
 		MainMenu menu = go == null ? null : go.GetComponent<MainMenu>();
-		if (menu != null && menu.enabled && typeof(MainMenu).GetField("m_mode", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu).ToString() == "Main")
+		if (menu != null && menu.enabled)
 		{
-			yield return new GUI.Drawn { Kind = "Button", Text = "New Game", Rect = menu.NewGameRect };
-			yield return new GUI.Drawn { Kind = "Button", Text = "Continue", Rect = menu.ContinueGameRect };
-			yield return new GUI.Drawn { Kind = "Button", Text = "Load", Rect = menu.LoadGameRect };
+			foreach (var (text, button, rect) in new[] { ("New Game", "mainmenu_new", menu.NewGameRect), ("Continue", "continue", menu.ContinueGameRect), ("Load", "loadgame", menu.LoadGameRect) })
+				if (go.transform.FindChild(button).localPosition.z > 0) yield return new GUI.Drawn { Kind = "Button", Text = text, Rect = rect };
 		}
 		foreach (GUI.Drawn d in Host.Drawn) yield return d;
 	}
