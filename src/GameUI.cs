@@ -460,7 +460,7 @@ public class GameUI : MonoBehaviour
 		
 		if( c == null ){ return false; }
 		
-		// Background tint priority: active and selectable first, then a non-Normal status,
+		// Background tint priority: active and selectable first, then a non-Alive status,
 		// otherwise inactive.
 		GUI.color = Instance.PortraitInactiveTintBG;
 		
@@ -493,7 +493,7 @@ public class GameUI : MonoBehaviour
 			GUI.color = Instance.PortraitActiveTintFG;
 		}
 		
-		// A non-Normal status or an unselectable profile overrides any hover or active foreground
+		// A non-Alive status or an unselectable profile overrides any hover or active foreground
 		// tint.
 		if( c.Status != CreatureStatus.Alive || !selectable )
 		{

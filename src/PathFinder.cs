@@ -21,10 +21,12 @@ public class PathFinder
     {
         var cost = new Dictionary<Point, int> { { from, 0 } };
         var previous = new Dictionary<Point, Point>();
-        var open = new System.Collections.Generic.PriorityQueue<Point, int>();
+        var open = new PriorityQueue<Point>();
         open.Enqueue(from, 0);
-        while (open.TryDequeue(out Point p, out int pathCost))
+        while (open.Count > 0)
         {
+            // A point queued more than once comes out again later, from its best cost: no change.
+            Point p = open.Dequeue();
             if (p == to)
             {
                 WorldPath path = new WorldPath();
@@ -35,14 +37,10 @@ public class PathFinder
                 path.Path.Insert(0, from);
                 return path;
             }
-            if (pathCost > cost[p])
-            {
-                continue;
-            }
             foreach (Point n in m_map.Neighbours(p))
             {
                 byte stepCost = m_map.GetCost(costs, p, n);
-                int total = pathCost + stepCost;
+                int total = cost[p] + stepCost;
                 if (stepCost != Impassable && (!cost.ContainsKey(n) || total < cost[n]))
                 {
                     cost[n] = total;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Smallest priority first; equal priorities leave in the order they came.
 /// </summary>
-public class PriorityQueue<T> : IEnumerable<T> where T : class
+public class PriorityQueue<T> : IEnumerable<T>
 {
     private readonly List<KeyValuePair<int, T>> m_items = new List<KeyValuePair<int, T>>();
 
@@ -22,17 +22,17 @@ public class PriorityQueue<T> : IEnumerable<T> where T : class
     }
 
     /// <summary>
-    /// Null when the queue is empty.
+    /// The default value (null for a class) when the queue is empty.
     /// </summary>
     public T Peek()
     {
-        return m_items.Count == 0 ? null : m_items[0].Value;
+        return m_items.Count == 0 ? default(T) : m_items[0].Value;
     }
 
     public T Dequeue()
     {
         T item = Peek();
-        if (item != null)
+        if (m_items.Count > 0)
         {
             m_items.RemoveAt(0);
         }

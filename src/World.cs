@@ -27,7 +27,7 @@ public class World
     TileMap Overlay; // state of visibility & exploration of map, separate to the terrain
 
     /// <summary>
-    /// Indexed by TerrainType for a party starting on land; MAX costs 255.
+    /// Indexed by TerrainType for a party starting on land; Void costs 255.
     /// </summary>
     public byte[] TileCosts; // expressed as movement cost
     /// <summary>
@@ -264,7 +264,7 @@ public class World
     public byte[] GetTileBinding(TextureAtlas tileSet)
     {
         // Maps TerrainType to an atlas index; the byte cast assumes the atlas has under 256 tiles,
-        // and 255 is kept for MAX.
+        // and 255 is kept for Void.
         var tileTypeBinding = new byte[(int)TerrainType.Void + 1];
         tileTypeBinding[(int)TerrainType.Water] = (byte)tileSet.FindIndex("water3_0000");
         tileTypeBinding[(int)TerrainType.Grass] = (byte)tileSet.FindIndex("grass");

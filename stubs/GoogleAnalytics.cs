@@ -1,6 +1,5 @@
-// Stand-in for the analytics service the game reports to: it sends nothing, only records each
-// event and writes it to the log.
-using System.Collections.Generic;
+// Stand-in for the analytics service the game reports to: it sends nothing, only writes each
+// event to the log.
 using UnityEngine;
 
 public class GoogleAnalytics
@@ -10,11 +9,8 @@ public class GoogleAnalytics
 	/// <summary>The version the game shows on its menu and in bug reports.</summary>
 	public string AppVersion = "1.0";
 
-	public readonly List<string> Events = new List<string>();
-
 	public static void LogEvent(string category, string value)
 	{
-		Instance.Events.Add(category + ":" + value);
 		Debug.Log("[analytics] " + category + " " + value);
 	}
 }

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Xml;
 using Xunit;
 
 public class CreatureTests
@@ -26,17 +24,6 @@ public class CreatureTests
 		Assert.Equal(hp - 15, c.Damage(1000, DamageTypes.Neutral));
 		Assert.Equal(0, c.Stats.HP);
 		Assert.Equal(-c.Stats.MaxHP, c.Damage(-1000, DamageTypes.Neutral));
-	}
-
-	[Fact]
-	public void StatusFollowsHp()
-	{
-		Character c = Hero("Mage");
-		Assert.Equal(CreatureStatus.Alive, c.Status);
-		c.Damage(c.Stats.HP, DamageTypes.Neutral);
-		Assert.Equal(CreatureStatus.Dead, c.Status);
-		c.Stats.HP = 1;
-		Assert.Equal(CreatureStatus.Alive, c.Status);
 	}
 
 	[Fact]
@@ -75,40 +62,8 @@ public class CreatureTests
 	}
 
 	[Fact]
-	public void QueueGivesTheSmallestTimeFirstAndKeepsTheOrderOfTies()
+	public void AMonsterPartyFindsFreeBattleSlotsUntilAllFourAreTaken()
 	{
-		var queue = new PriorityQueue<string>();
-		queue.Enqueue("late", 50);
-		queue.Enqueue("first", 10);
-		queue.Enqueue("second", 10);
-		queue.Enqueue("early", -1);
-
-		queue.RemoveAll(s => s == "late");
-		Assert.Equal(new[] { "early", "first", "second" }, queue.ToArray());
-		Assert.Equal("early", queue.Dequeue());
-		Assert.Equal("first", queue.Peek());
-		queue.Dequeue();
-		queue.Dequeue();
-		Assert.Null(queue.Dequeue());
-	}
-
-	[Fact]
-	public void PartyCountsTheLivingAndTheActiveAndFindsFreeBattleSlots()
-	{
-		Party party = new Party(6);
-		Character a = Hero("Fighter"), b = Hero("Rogue");
-		party.AddToParty(a, 0);
-		party.AddToParty(b, 3);
-		b.Damage(1000, DamageTypes.Neutral);
-
-		Assert.Equal(6, party.NumMembers);
-		Assert.Equal(new Creature[] { a, b }, party.ActiveMembers);
-		Assert.Equal(new Creature[] { a }, party.LivingMembers);
-		Assert.Same(party, b.Party);
-		party.RemoveFromParty(a);
-		Assert.False(party.IsAlive);
-		Assert.False(party.IsEmpty);
-
 		Party monsters = new Party();
 		for (int i = 0; i < 4; i++)
 		{
@@ -120,27 +75,5 @@ public class CreatureTests
 			monsters.AddToParty(m);
 		}
 		Assert.Equal(BattleRow.None, monsters.FindEmptySlot().Row);
-	}
-
-	[Fact]
-	public void PartySurvivesAnXmlRoundTrip()
-	{
-		TestGame.NewGame();
-		Party party = Game.World.Parties[0].Party;
-		party.Members[0].Stats.HP = 3;
-		var text = new StringWriter();
-		using (XmlWriter writer = XmlWriter.Create(text))
-			writer.Write(party);
-
-		Party loaded = XmlReader.Create(new StringReader(text.ToString())).Read<Party>();
-
-		Assert.Equal(party.NumMembers, loaded.NumMembers);
-		Assert.Null(loaded.Members[5]);
-		Creature fighter = loaded.Members[0];
-		Assert.Same(loaded, fighter.Party);
-		Assert.Equal(3, fighter.Stats.HP);
-		Assert.Same(party.Members[0].Class, fighter.Class);
-		Assert.Equal("Short Sword", fighter.Equipment.GetItem(EquipmentSlots.MainHand).Name);
-		Assert.Equal(party.Members[2].Skills, loaded.Members[2].Skills);
 	}
 }

@@ -59,6 +59,21 @@ public class FlowTests
 	}
 
 	[Fact]
+	public void TheInGameMenuSavesTheGameAndLoadsItBack()
+	{
+		TestGame.NewGame();
+		int gold = Game.World.Resources.Gold;
+		TestGame.Type("click ok", "click settings", "click save");
+		World saved = Game.World;
+		saved.Resources.Gold += 500;
+
+		TestGame.Type("click load");
+
+		Assert.NotSame(saved, Game.World);
+		Assert.Equal(gold, Game.World.Resources.Gold);
+	}
+
+	[Fact]
 	public void ContinueOnTheMenuLoadsTheLastSlotAndAnotherVersionShowsNone()
 	{
 		TestGame.NewGame(5);

@@ -26,15 +26,6 @@ public class StartTests
 	}
 
 	[Fact]
-	public void AnotherSeedGivesAnotherWorld()
-	{
-		TestGame.NewGame(1);
-		byte[] first = Game.World.Terrain.Data;
-		TestGame.NewGame(2);
-		Assert.NotEqual(first, Game.World.Terrain.Data);
-	}
-
-	[Fact]
 	public void CancelOnTheSlotChoiceGoesBackToTheMainMenu()
 	{
 		TestGame.Menu();

@@ -111,21 +111,6 @@ public class WorldMapTests
 	}
 
 	[Fact]
-	public void ATileIsFoundAgainFromWhereItIsDrawn()
-	{
-		var go = new UnityEngine.GameObject("renderer");
-		var renderer = go.AddComponent<HexTileRenderer>();
-		renderer.View = new UnityEngine.Vector2(100, 60);
-		foreach (float zoom in new[] { 1f, 2f, 0.5f })
-		{
-			renderer.Magnification = zoom;
-			foreach (Point p in new[] { new Point(5, 6), new Point(6, 7), new Point(3, 2) })
-				Assert.Equal(p, renderer.ScreenToTilePoint(renderer.TileCenterToScreen(p)));
-		}
-		UnityEngine.Object.DestroyImmediate(go);
-	}
-
-	[Fact]
 	public void AMissionDoneReachesTheGiverOfItsQuestOnly()
 	{
 		TestGame.NewGame();

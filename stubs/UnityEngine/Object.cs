@@ -78,7 +78,6 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return m_transform; } }
-		public bool activeSelf { get { return m_activeSelf; } }
 		public bool activeInHierarchy { get { return m_activeSelf && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy); } }
 
 		internal void Attach(Component c)
@@ -101,7 +100,6 @@ namespace UnityEngine
 
 		public Component GetComponent(Type type) { return m_components.FirstOrDefault(type.IsInstanceOfType); }
 		public T GetComponent<T>() where T : class { return m_components.OfType<T>().FirstOrDefault(); }
-		public Component GetComponent(string type) { return m_components.FirstOrDefault(c => c.GetType().Name == type); }
 		public T[] GetComponents<T>() where T : class { return m_components.OfType<T>().ToArray(); }
 
 		public T GetComponentInChildren<T>() where T : class
@@ -157,7 +155,6 @@ namespace UnityEngine
 		public Camera camera { get { return GetComponent<Camera>(); } }
 
 		public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
-		public Component GetComponent(string type) { return m_gameObject.GetComponent(type); }
 		public T GetComponent<T>() where T : class { return m_gameObject.GetComponent<T>(); }
 		public T[] GetComponents<T>() where T : class { return m_gameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() where T : class { return m_gameObject.GetComponentInChildren<T>(); }
