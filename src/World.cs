@@ -601,8 +601,8 @@ public class World
 
     /// <summary>
     /// Starts at a random point about distance away and random-walks until it finds a tile of land
-    /// (neither water nor void) with no object; it restarts when it leaves the map. It loops forever if no
-    /// such tile can be reached.
+    /// (neither water nor void) with no object; it restarts when it leaves the map. It loops forever
+    /// if no such tile can be reached.
     /// </summary>
     public Point FindEmptyTile(Point closeTo, int distance)
     {
