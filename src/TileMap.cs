@@ -23,7 +23,7 @@ public class TileMap : ITileMap
     }
 
     /// <summary>
-    /// 0 for a point off the map: World.FindEmptyTile walks on until it reads a value above 0.
+    /// 0 for a point off the map: World.FindEmptyTile walks on past 0 (water) there.
     /// </summary>
     public byte this[Point p]
     {

@@ -128,7 +128,7 @@ public class TownUI : MonoBehaviour
     /// </summary>
     public void BuildingSelected(Building b)
     {
-        if (m_mode == UIMode.Default)
+        if (m_mode == UIMode.Default && enabled)
         {
             m_selectedBuilding = b;
             m_mode = UIMode.ShowBuilding;

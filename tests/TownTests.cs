@@ -28,7 +28,10 @@ public class TownTests
 	public void BuildingOnALotChargesItsCostAndShowsOnTheMap()
 	{
 		Town town = EnterHomeTown();
+		// The lot tapped again while its screen is open: the tap is ignored.
+		TestGame.Type("tap EmptyLot");
 		Build(1);
+		Assert.Throws<System.ArgumentException>(() => TestGame.Type("click Build"));
 
 		Building smith = town.Buildings[1];
 		Assert.Equal("Weaponsmith", smith.Type.Name);

@@ -274,8 +274,8 @@ namespace UnityEngine
 			set { s_seed = value; s_rng = new System.Random(value); }
 		}
 
-		/// <summary>min inclusive, max exclusive; max when they meet.</summary>
-		public static int Range(int min, int max) { return max <= min ? min : s_rng.Next(min, max); }
+		/// <summary>The lower end inclusive, the upper exclusive, ends in either order swapped as Unity does; min when they meet.</summary>
+		public static int Range(int min, int max) { return max == min ? min : s_rng.Next(Math.Min(min, max), Math.Max(min, max)); }
 
 		/// <summary>Both ends inclusive.</summary>
 		public static float Range(float min, float max) { return min + (max - min) * value; }
