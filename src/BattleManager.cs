@@ -172,9 +172,9 @@ public class BattleManager : MonoBehaviour {
 		} else {
 			var confrontDir = (int)victimDirection;
 			var attackDir = (int)attackerDirection;
-			// The directions must differ by exactly 1. The pair 0 and 3, which also neighbour each
-			// other cyclically, gives 3 and is treated as frontal.
-			var leftFlank = Mathf.Max(confrontDir, attackDir) - Mathf.Min(confrontDir, attackDir) == 1;
+			// The directions must neighbour each other: they differ by 1, or by 3 for the pair 0
+			// and 3.
+			var leftFlank = (Mathf.Max(confrontDir, attackDir) - Mathf.Min(confrontDir, attackDir)) % 2 == 1;
 
 			if (leftFlank) {
 				flankCase = 1;
@@ -451,7 +451,7 @@ public class BattleManager : MonoBehaviour {
 				} else if ((m_selectedSkill.Targeting & SkillTargetingMode.Random) != SkillTargetingMode.Self) {
 					// Determine if this is targetted at friends or enemies
 					var target = ((m_selectedSkill.Targeting & SkillTargetingMode.Friend) != SkillTargetingMode.Self 
-					              ? EnemyParty : PlayerParty);
+					              ? PlayerParty : EnemyParty);
 					m_selectedTargets = new List<Creature>();
 					// This needs at least one living member in the chosen party.
 					m_selectedTargets.Add(RandomEx.FromArray(target.LivingMembers));
@@ -460,7 +460,7 @@ public class BattleManager : MonoBehaviour {
 				} else if ((m_selectedSkill.Targeting & SkillTargetingMode.All) != SkillTargetingMode.Self) {
 					// Determine if this is targetted at friends or enemies
 					var target = ((m_selectedSkill.Targeting & SkillTargetingMode.Friend) != SkillTargetingMode.Self 
-					              ? EnemyParty : PlayerParty);
+					              ? PlayerParty : EnemyParty);
 					m_selectedTargets = new List<Creature>(target.LivingMembers);
 
 					m_phase = BattlePhases.EnqueueAction;

@@ -71,7 +71,7 @@ public class BattleMenuUI<T> : MonoBehaviour {
 		// The window is centred as if it included the scroll bar and padding. The draw area is
 		// then narrowed back to the content width.
 		Rect windowRect = GameUI.CenterRect(WindowWidth + GameUIEx.ScrollBarWidth + GameUIEx.Padding * 2, WindowHeight);
-		windowRect.x -= GameUIEx.Padding;
+		windowRect.x += GameUIEx.Padding;
 		windowRect.width -= GameUIEx.ScrollBarWidth + GameUIEx.Padding * 2;
 		windowRect.y = WindowYOffset;
 		

@@ -8,9 +8,8 @@ public class DetectMonstersSkill : Skill {
 
 	public override void Execute(BattleManager manager, int skillLevel, Creature executor, List<Creature> targets) {
 		base.Execute(manager, skillLevel, executor, targets);
-		// Duration scales with level only; DurationPerLevel is not read here, so level 0 yields
-		// zero duration. Example: level 2 gives 100.
-		int duration = Duration * skillLevel;
+		// Example: level 2 gives 50 + 50 * 2 = 150.
+		int duration = Duration + DurationPerLevel * skillLevel;
 		
 		foreach (Creature target in targets) { 
 			target.AddBuff( new Buff {

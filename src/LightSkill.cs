@@ -11,11 +11,10 @@ public class LightSkill : Skill {
 		// Example: level 5 adds 3 + 2 = 5 range for 350 turns of buff duration.
 		int range = 3 + skillLevel / 2;
 		int duration = 100 + skillLevel * 50;
-		pLight.range += range;
 		
 		foreach (Creature target in targets) { 
-			// Each target's buff removes the same range in OnEnd, while the light was widened only
-			// once above; with several targets the range ends lower than it started.
+			// Each target's buff widens the light and removes the same range in OnEnd.
+			pLight.range += range;
 			target.AddBuff( new Buff {
 				Duration = duration,
 				OnEnd = (b,c) => {

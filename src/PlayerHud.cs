@@ -265,9 +265,8 @@ public class PlayerHud : MonoBehaviour
             x -= (GameUI.ButtonWidth + GameUI.ButtonSpacing) * options.Length;
           }
 
-          // Gives the same value as BattleProfileHeight times index / 2, e.g. index 3 gives 1.5
-          // heights rather than the row height.
-          var y = (GameUI.BattleProfileHeight * index) / 2.0f;
+          // The row of the active portrait, e.g. index 3 is on row 1.
+          var y = GameUI.BattleProfileHeight * (index / 2);
           for (int i = 0; i < options.Length; ++i)
           {
             string option = options [i];
@@ -380,11 +379,10 @@ public class PlayerHud : MonoBehaviour
                       m_turnManager.UserActed ();
                     }break;
 
-      // Unlike the other buttons this case does not call UserActed.
       case "Right":
                     {
-                      pc.ActTurn (-1);
                       pc.ActMove (GridDirection.East);
+                      m_turnManager.UserActed ();
                     }break;
 
 
@@ -484,8 +482,7 @@ public class PlayerHud : MonoBehaviour
       MessageLog.AddMessage (usedMessage);
       if (skillOwner != null)
         skill.PreExecute (null, skillLevel, skillOwner, targets);
-      // Unlike the friend branch this passes null as the owner to Execute.
-      skill.Execute (null, skillLevel, null, targets);
+      skill.Execute (null, skillLevel, skillOwner, targets);
       Mode = PlayerHudMode.Default;
     }
   }

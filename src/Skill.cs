@@ -94,7 +94,6 @@ public class Skill : ScriptableObject {
 			position.y = Camera.main.transform.position.y;
 		} else {
 			// The monster party is behind
-			actionTarget = BattleActionTarget.TargetGround;
 			position = target.Object.transform.GetChild(0).position;
 			if( (actionTarget != BattleActionTarget.TargetGround )  && (actionTarget != BattleActionTarget.TargetGroundOnly ) ) {
 				position -= manager.Player.transform.forward * 0.1f;

@@ -10,9 +10,8 @@ public class StunSkill : Skill {
 	public override void Execute(BattleManager manager, int skillLevel, Creature executor, List<Creature> targets) {
 		base.Execute(manager, skillLevel, executor, targets);
 	
-		// The base is always 100; StunTime is not read. Example: StunTimePerLevel 20, level 3
-		// gives 160.
-		int stunTime = 100 + StunTimePerLevel * skillLevel;
+		// Example: StunTime 100, StunTimePerLevel 20, level 3 gives 160.
+		int stunTime = StunTime + StunTimePerLevel * skillLevel;
 
 		foreach(Creature target in targets)
 		{

@@ -55,6 +55,47 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void ASkillForAllFriendsOrARandomFriendLandsOnTheHeroes()
+	{
+		DungeonPlayTests.Enter();
+		PartyComponent monsters = DungeonPlayTests.MeetAMonster();
+		foreach (var t in new[] { SkillTargetingMode.AllFriends, SkillTargetingMode.RandomFriend })
+		{
+			var skill = UnityEngine.Object.Instantiate(TestGame.Load<Skill>("Skills/Stone Skin"));
+			skill.name = t.ToString();
+			skill.Targeting = t;
+			skill.MpCost = 0;
+			foreach (Creature c in Game.Party.ActiveMembers) c.Skills.Add(skill);
+			for (int i = 0; i < 100 && !HerosTurn; i++) TestGame.Type("frames 1");
+			TestGame.Type("click skill", "click " + t, "click " + t, "frames 10");
+		}
+
+		Assert.All(Game.Party.LivingMembers, c => Assert.Contains(c.Buffs, b => b.Skill == "AllFriends"));
+		Assert.Single(Game.Party.ActiveMembers, c => c.Buffs.Any(b => b.Skill == "RandomFriend"));
+		Assert.DoesNotContain(monsters.Party.ActiveMembers, c => c.Buffs.Count > 0);
+	}
+
+	[Fact]
+	public void AMonsterComingFromTheSideFlanksTheParty()
+	{
+		DungeonPlayTests.Enter();
+		Transform group = Dungeon.Instance.Monsters.GetChild(0);
+		// A monster facing north or east into the party's cell, the party facing the other of the two.
+		Point cell = DungeonPlayTests.Cell;
+		Point spot = DungeonPlayTests.Beside(cell, out GridDirection facing, d => d == GridDirection.North || d == GridDirection.East);
+		var grid = group.GetComponent<GridTransform>();
+		Dungeon.Instance.GetComponent<BlockGridManager>().MoveTo(grid, grid.Position, spot);
+		group.position = new Vector3(spot.X, 0, spot.Y);
+		group.rotation = GridTransform.DirectionToQuaternion(facing);
+		grid.Direction = facing;
+		DungeonPlayTests.Place(cell, facing == GridDirection.North ? GridDirection.East : GridDirection.North);
+		TestGame.Type("key Space", "frames 15");
+
+		Assert.Equal(TurnManager.TurnModes.Battle, Turns.Mode);
+		Assert.Contains(Host.Drawn, d => d.Text == "Flanked!");
+	}
+
+	[Fact]
 	public void AMonsterHealsAHurtAllyWhenItsBehaviourSaysSo()
 	{
 		var healer = Monster.CreateMonster(TestGame.Load<MonsterClass>("Monsters/Kobold Shaman"));

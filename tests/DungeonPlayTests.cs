@@ -81,14 +81,17 @@ public class DungeonPlayTests
 	}
 
 	/// <summary>A grid cell next to p that a party can stand on, and the way from it to p.</summary>
-	internal static Point Beside(Point p, out GridDirection facing)
+	internal static Point Beside(Point p, out GridDirection facing, System.Func<GridDirection, bool> way = null)
 	{
 		Map map = Dungeon.Instance.Map;
 		int h = Dungeon.Instance.Height;
-		Point m = map.Neighbours(new Point(p.X, h - 1 - p.Y)).First();
-		Point g = new Point(m.X, h - 1 - m.Y);
-		facing = new[] { GridDirection.North, GridDirection.East, GridDirection.South, GridDirection.West }.First(d => g + GridTransform.DirectionToPoint(d) == p);
-		return g;
+		foreach (Point m in map.Neighbours(new Point(p.X, h - 1 - p.Y)))
+		{
+			Point g = new Point(m.X, h - 1 - m.Y);
+			facing = new[] { GridDirection.North, GridDirection.East, GridDirection.South, GridDirection.West }.First(d => g + GridTransform.DirectionToPoint(d) == p);
+			if (way == null || way(facing)) return g;
+		}
+		throw new System.InvalidOperationException("no such cell beside " + p);
 	}
 
 	[Fact]
