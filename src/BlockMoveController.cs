@@ -71,9 +71,9 @@ public class BlockMoveController : MonoBehaviour
     {
         if (m_state.isMoving)
         {
-            // Advances by fixedDeltaTime, not deltaTime, so a step takes 0.25 s of fixed steps per
-            // frame at speed 4 regardless of frame rate.
-            m_state.lerp = Mathf.Clamp01(m_state.lerp + Time.fixedDeltaTime * WorldSpeed);
+            // Advances by the frame's time, so a step takes 0.25 s at speed 4 whatever the frame
+            // rate.
+            m_state.lerp = Mathf.Clamp01(m_state.lerp + Time.deltaTime * WorldSpeed);
 
             Vector3 p = Vector3.Lerp(m_state.currentPosition, m_state.nextPosition, m_state.lerp);
             this.transform.localPosition = p;

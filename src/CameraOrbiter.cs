@@ -15,6 +15,7 @@ public class CameraOrbiter : MonoBehaviour
         // The height follows the larger dungeon side each frame, so bigger maps are viewed from
         // higher up.
         Height = Mathf.Max(dgn.Width, dgn.Height);
+        m_timer += Time.deltaTime;
         transform.LookAt(Target);
         transform.position = Target + new Vector3(
             Distance * Mathf.Sin(m_timer * Speed),

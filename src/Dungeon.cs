@@ -978,10 +978,9 @@ public class Dungeon : MonoBehaviour
             			rotation = Quaternion.AngleAxis(90.0f, new Vector3(0.0f, 1.0f, 0.0f));
 					
                     newObject = Instantiate(Style.Parts.Archway, position, rotation) as Transform;
-                    // An archway belongs to the fixed layout, so it is parented under
-                    // StaticObjects. LoadDungeon rebuilds it from the seed and it is not saved
-                    // with the dynamic objects.
-                    newObject.parent = StaticObjects;
+                    // An archway is made with the dynamic objects, so it is saved and loaded
+                    // with them.
+                    newObject.parent = DynamicObjects;
 					break;
                 // Monster cells are filled later by GenerateMonsters.
                 case SpecialCellType.Monster:

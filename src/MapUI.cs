@@ -102,7 +102,7 @@ public class MapUI : MonoBehaviour {
 			{
 				var mp = monster.GetComponent<GridTransform>().Position;
 				// The phase differs by position so monsters do not flash in sync.
-				GUI.color = new Color(1, 0, 0, Mathf.Abs(Mathf.Sin(Time.time + mp.X + mp.Y * FlashRate)));
+				GUI.color = new Color(1, 0, 0, Mathf.Abs(Mathf.Sin(Time.time * FlashRate + mp.X + mp.Y)));
 				DrawIcon(m_pointIcon, new Point(mp.X, mapHeight-mp.Y-1));
 			}
 			GUI.color = Color.white;

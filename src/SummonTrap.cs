@@ -61,8 +61,7 @@ public class SummonTrap : InteractiveObject
 	}
 	
 	/// <summary>
-	/// Counts turns only while the trap is sprung and not disarmed. m_timer is never cleared here,
-	/// so once it reaches ResetTimer any later springing resets on the next turn.
+	/// Counts turns only while the trap is sprung and not disarmed, and starts again at each reset.
 	/// </summary>
 	public void UpdateTurn()
 	{
@@ -71,6 +70,7 @@ public class SummonTrap : InteractiveObject
 			m_timer += 1;
 			if (m_timer >= ResetTimer)
 			{
+				m_timer = 0;
 				SetState(false, false);
 			}
 		}

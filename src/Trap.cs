@@ -42,6 +42,7 @@ public class Trap : InteractiveObject
 			m_timer += 1;
 			if (m_timer >= ResetTimer)
 			{
+				m_timer = 0;
 				SetState(false, false);
 			}
 		}
@@ -112,8 +113,7 @@ public class Trap : InteractiveObject
 					float roll = Random.value;
                     bool success = (roll <= chance);
 
-                    // With no skilled member the chance is 0, so a roll of exactly 0 still counts
-                    // as success. The trap is then marked disarmed without a reward.
+                    // With no skilled member the trap is left as it is.
                     if (skillHolder == null)
                     {
                         MessageLog.AddMessage("You don't know how Disarm Traps", Color.white);
@@ -130,7 +130,8 @@ public class Trap : InteractiveObject
                     }
 
 					m_turnManager.UserActed();
-					SetState(!success, success);
+					if (skillHolder != null)
+						SetState(!success, success);
 				}
 				else
 				{

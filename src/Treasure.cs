@@ -101,7 +101,8 @@ public class Treasure : InteractiveObject
 				Debug.Log("Chest Opened " + transform.position);
 				SetState(true);
                 m_turnManager.ShowReward("Treasure!", m_resources, m_items.Items, 0);
-				audio.PlayOneShot(SoundOpened);
+				// The chest goes this frame, so its sound plays from where it stood.
+				AudioSource.PlayClipAtPoint(SoundOpened, transform.position);
 				Game.TreasureFound();
 				Destroy(gameObject);
 			}

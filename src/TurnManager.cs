@@ -231,17 +231,17 @@ public class TurnManager : MonoBehaviour {
 		{
 			Game.BroadcastMessage("EndTurn");
 			Party party = PlayerObject.GetComponent<PartyComponent>().Party;
-			// A destroyed party ends the adventure, but the rest of this phase still runs this
-			// frame.
+			// A destroyed party ends the adventure, and the rest of this phase is skipped.
 			if (party.NumLivingMembers == 0)
 			{
 				EndAdventure(AdventureResult.PartyDestroyed);
+				return;
 			}
 			foreach (var obj in m_grid.AllObjectInLayer(1024))
 			{
 				// Looks at the cell directly in front of each object in layer 1024.
-				int x = (int)obj.transform.position.x + (int)obj.transform.forward.x;
-				int y = (int)obj.transform.position.z + (int)obj.transform.forward.z;
+				int x = Mathf.RoundToInt(obj.transform.position.x) + Mathf.RoundToInt(obj.transform.forward.x);
+				int y = Mathf.RoundToInt(obj.transform.position.z) + Mathf.RoundToInt(obj.transform.forward.z);
 				var battleObjs = m_grid.FindObjects(new Point(x, y), GameManager.Layers.Creature);
 				if (battleObjs.Count > 0)
 				{
@@ -448,7 +448,7 @@ public class TurnManager : MonoBehaviour {
 		// remove buffs for not-in-combat
 		foreach (Character c in party.ActiveMembers)
 		{
-			// Only combat-only buffs get OnEnd; none are taken out of the Buffs list here.
+			// Combat-only buffs get OnEnd and are taken out of the Buffs list.
 			foreach (var buff in c.Buffs)
 			{
 				if (buff.CombatOnly)
@@ -456,6 +456,7 @@ public class TurnManager : MonoBehaviour {
 					buff.OnEnd(buff, c);
 				}
 			}
+			c.Buffs.RemoveAll(b => b.CombatOnly);
 		}
 
 		m_mode = TurnModes.Adventure;

@@ -24,6 +24,7 @@ public class BattleTests
 		heroes[3].Stats.HP = 0;
 		int gold = Game.World.Resources.Gold;
 		int xp = monsters.Party.ActiveMembers.Sum(m => ((Monster)m).MonsterClass.GetXpValue(m.Level));
+		heroes[0].AddBuff(new Buff { Skill = "Guard", Duration = 99, CombatOnly = true, OnEnd = (b, c) => { } });
 
 		Fight("click attack");
 		Assert.False(monsters.Party.IsAlive);
@@ -33,6 +34,7 @@ public class BattleTests
 		Assert.True(Game.World.Resources.Gold > gold);
 		Assert.All(heroes.Take(3), c => Assert.True(c.XP == (xp + 2) / 3 || c.Level > 1));
 		Assert.Equal(0, heroes[3].XP);
+		Assert.Empty(heroes[0].Buffs);
 		Assert.Equal(TurnManager.TurnModes.Adventure, Turns.Mode);
 	}
 

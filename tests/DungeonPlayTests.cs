@@ -121,12 +121,28 @@ public class DungeonPlayTests
 		Enter();
 		Trap trap = Object<Trap>("SpikeTrap");
 		Party party = Game.Party;
+		Point cell = trap.GetComponent<GridTransform>().Position;
+		// With the rogue down nobody knows how to disarm it: a try from beside leaves it armed.
+		party.Members[1].Stats.HP = 0;
+		party.Members[1].UpdateStats();
+		Place(Beside(cell, out GridDirection facing), facing);
+		Host.Send(trap.gameObject, "OnMouseUpAsButton");
+		Assert.False(trap.Sprung);
 		int hp = party.LivingMembers.Sum(c => c.Stats.HP);
 
-		Place(trap.GetComponent<GridTransform>().Position, GridDirection.North);
+		Place(cell, GridDirection.North);
 
 		Assert.True(trap.Sprung);
 		Assert.True(party.LivingMembers.Sum(c => c.Stats.HP) < hp);
+
+		// Set to re-arm after two turns, it waits two turns again after it is sprung again.
+		trap.ResetTimer = 2;
+		TestGame.Type("key Space", "frames 15", "key Space", "frames 15");
+		Assert.False(trap.Sprung);
+		Place(Beside(cell, out facing), facing);
+		Place(cell, GridDirection.North);
+		TestGame.Type("key Space", "frames 15");
+		Assert.True(trap.Sprung);
 	}
 
 	[Fact]

@@ -132,6 +132,9 @@ public class FlowTests
 		int hp = Game.Party.Members[0].Stats.HP;
 		string Doors() => string.Join(";", Dungeon.Instance.DynamicObjects.Cast<Transform>().Where(t => t.GetComponent<MovingDoor>() != null).Select(t => t.position + "" + t.forward));
 		string doors = Doors();
+		string Arches() => string.Join(";", Dungeon.Instance.GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith("Archway")).Select(t => t.position));
+		string arches = Arches();
+		Assert.NotEmpty(arches);
 
 		SaveLoadXml.SaveGame(0);
 		Game.NewGame();
@@ -147,6 +150,7 @@ public class FlowTests
 		Assert.True(Dungeon.Instance.GetComponent<BlockGridManager>().HasVisited(trapCell));
 		Assert.Equal(hp, Game.Party.Members[0].Stats.HP);
 		Assert.Equal(doors, Doors());
+		Assert.Equal(arches, Arches());
 	}
 
 	[Fact]

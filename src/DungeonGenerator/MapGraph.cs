@@ -134,6 +134,8 @@ namespace DungeonGenerator
                          m_openNodes.RemoveAt(m_openNodes.Count - 1);
                      }
                      while(m_openNodes.Count > 0 && m_currentNode != null  && m_currentNode.State == VisitState.Black);
+                     if (m_currentNode != null && m_currentNode.State == VisitState.Black)
+                         m_currentNode = null;
                  }
             }
             
@@ -213,9 +215,9 @@ namespace DungeonGenerator
             foreach (var node in m_collapsedNodes)
             {
                 // A leaf is removed only when its single neighbour has exactly two edges, so the
-                // neighbour becomes the new leaf and the branch shrinks one node per call. The
-                // node type is not checked. Only the first match is handled per call.
-                if ((node.Edges.Count == 1) && (node.Edges[0].Edges.Count == 2))
+                // neighbour becomes the new leaf and the branch shrinks one node per call. A room
+                // ends its branch and stays. Only the first match is handled per call.
+                if ((node.Edges.Count == 1) && (node.Edges[0].Edges.Count == 2) && node.Type != MapNodeType.Room)
                 {
                     adjacentNode = node.Edges[0];
                     nodeToRemove = node;
