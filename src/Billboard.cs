@@ -6,6 +6,6 @@ public class Billboard : MonoBehaviour
     {
         // Runs in LateUpdate, after the camera has moved this frame, so the sprite follows its
         // rotation.
-        transform.rotation = Camera.mainCamera.transform.rotation;
+        transform.rotation = Camera.main.transform.rotation;
     }
 }

@@ -478,12 +478,12 @@ public class BuildingStore : Building
       // entries.
       for (int i = 0; i < StoreType.InventorySets.Count; ++i)
       {
+        // Each set starts from level 0; a single-level set is filtered from Level upward.
+        levelMin = 0;
         if (StoreType.InventorySets[i].Items != null)
         {
           if (StoreType.InventorySets[i].SellSingleItemLevel)
           {
-            // levelMin is set once and never reset, so after one single-level set, every later set
-            // is filtered from Level upward as well.
             levelMin = Level;
             tabbedStore.Tabs[i].Inventory.Clear();
           }

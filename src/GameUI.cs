@@ -1055,7 +1055,8 @@ public class GameUI : MonoBehaviour
 		
 		float y = uiRect.y + uiRect.height - ButtonHeight - ButtonSpacing;
 		float w = ( ButtonSpacing + ButtonWidth ) * options.Length;
-		float x = ( uiRect.width - w ) / 2 + uiRect.x;
+		// The last option is drawn first, at the right end of the centred row.
+		float x = ( uiRect.width - w ) / 2 + uiRect.x + w - ( ButtonSpacing + ButtonWidth );
 		
 		for( int i = options.Length - 1; i >= 0; --i )
 		{

@@ -253,8 +253,8 @@ public class GameUIEx : MonoBehaviour {
 		{
 			firstItem = (int)GUI.VerticalScrollbar(new Rect(baseArea.xMax + Padding, baseArea.y + HeaderHeight, ScrollBarWidth, baseArea.height - HeaderHeight), (float)firstItem, 1f, 0f, Mathf.Max(0, inventory.Count - maxVisibleItems + 1));
 			// Upper bound allows scrolling one row past the last full page, e.g. 10 items with 4
-			// visible gives offsets 0 to 7.
-			firstItem = Mathf.Clamp(firstItem, 0, inventory.Count - maxVisibleItems + 1);
+			// visible gives offsets 0 to 7; a list shorter than the box stays at 0.
+			firstItem = Mathf.Clamp(firstItem, 0, Mathf.Max(0, inventory.Count - maxVisibleItems + 1));
 		}
 		
 		return;

@@ -58,7 +58,7 @@ public class GuildUI
 
 			// Two columns wide: index i goes to row i/2 and column i%2, so index 5 is row 2,
 			// column 1.
-			float y = PartyY + (i/2)*(GameUI.ProfileWidth + GameUI.ProfilePadding);
+			float y = PartyY + (i/2)*(GameUI.ProfileHeight + GameUI.ProfilePadding);
 			float x = PartyX + (i%2)*(GameUI.ProfileWidth + GameUI.ProfilePadding);
 
 			if (m_mode == UIMode.Default)
@@ -249,9 +249,11 @@ public class GuildUI
 			// Draw disband button
 			if (GUI.Button(new Rect(partyRect.x, partyRect.yMax + GameUI.ProfilePadding, partyRect.width, GameUI.ButtonHeight), "Disband"))
 			{
-				// Kill the party
+				// Kill the party, and any choice made in it
 				Game.World.DisassembleParty(Party, Town);
 				Party = null;
+				m_selectedPartyIndex = m_selectedHeroIndex = -1;
+				m_mode = UIMode.Default;
 			}			
 		}
 		else

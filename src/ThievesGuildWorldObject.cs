@@ -19,7 +19,7 @@ public class ThievesGuildWorldObject : WorldObject {
     }
 
     public override bool WantInteraction( WorldParty party ) {
-        return true;
+        return !Cleared;
     }
 
     public override void BeginInteraction( WorldParty party ) {
@@ -41,9 +41,9 @@ public class ThievesGuildWorldObject : WorldObject {
             m_interacting = false;
             if ("Cancel" != result) {
                 int index = Array.IndexOf( objectUI.Options, result );
-                // Tier = option index + 1, squared, then a random level below it: 500 can only
+                // Tier = option index, squared, then a random level below it: 500 can only
                 // give 1, 1000 gives 1 to 3, 2500 gives 1 to 8.
-                int level = index + 1;
+                int level = index;
                 level *= level;
                 level = UnityEngine.Random.Range( 1, level );
                 Game.World.Resources.Gold -= costs[index];

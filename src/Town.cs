@@ -121,14 +121,14 @@ public class Town : WorldObject
 	}
 
 	/// <summary>
-	/// Refunds half of Costs[0] through Costs[Level-1], then puts an empty lot in the same slot.
-	/// For example, 100 gold plus 60 gold paid gives an 80 gold refund.
+	/// Refunds half of Costs[0] through Costs[Level], all that was paid, then puts an empty lot in
+	/// the same slot. For example, 100 gold plus 60 gold paid gives an 80 gold refund.
 	/// </summary>
 	public Building DestroyBuilding(Building building)
 	{
 		// What do we keep?
-		TownResources reward = building.Type.Costs[0];
-		for (int i = 1; i < building.Level; ++i)
+		TownResources reward = new TownResources();
+		for (int i = 0; i <= building.Level; ++i)
 		{
 			reward += building.Type.Costs[i];
 		}

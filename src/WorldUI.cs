@@ -325,9 +325,11 @@ public class WorldUI : MonoBehaviour
 
 		m_viewPoints.Add(new ViewPoint() { Position = vp, Message = msg });
 
-		// Each call overwrites the restore mode, so queuing several points in one go keeps the
-		// first caller's mode only when nothing else changes Mode in between.
-		m_preViewMode = Mode;
+		// A point queued while the tour runs leaves the restore mode as it was.
+		if (UIMode.ShowViewPoints != Mode)
+		{
+			m_preViewMode = Mode;
+		}
 		Mode = UIMode.ShowViewPoints;
 	}
 
@@ -942,6 +944,7 @@ public class WorldUI : MonoBehaviour
 						{
 							m_selectedObject = wo;
 							Mode = UIMode.ObjectSelected;
+							wo.BeginInteraction(null);
 							m_multiselectedEntities = null;
 							return;
 						}

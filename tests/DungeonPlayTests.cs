@@ -189,7 +189,12 @@ public class DungeonPlayTests
 		TestGame.Type("key Q", "frames 10", "key Q", "frames 10");
 
 		Host.Send(door.gameObject, "OnMouseUpAsButton");
-		TestGame.Type("frames 1", "click Stay", "frames 1");
+		TestGame.Type("frames 1");
+		// The dialog's buttons stand in a row centred under its box.
+		Rect box = Host.Drawn.Last(d => d.Kind == "Box").Rect;
+		float left = Host.Drawn.Single(d => d.Text == "Stay").Rect.x, right = Host.Drawn.Single(d => d.Text == "Leave").Rect.xMax;
+		Assert.InRange((left + right) / 2, box.center.x - 4, box.center.x + 4);
+		TestGame.Type("click Stay", "frames 1");
 		Assert.Equal(GameMode.Adventure, Game.CurrentMode);
 		Host.Send(door.gameObject, "OnMouseUpAsButton");
 		TestGame.Type("frames 1", "click Leave", "frames 3");

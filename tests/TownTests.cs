@@ -110,9 +110,15 @@ public class TownTests
 		TestGame.Type("click 120 28", "click 72 28");
 		Assert.Same(recruit, party.Party.Members[1]);
 		Assert.Same(rogue, town.Heroes[0]);
-		TestGame.Type("click Disband");
+		// A party slot chosen before Disband is forgotten: a town hero is then picked alone, and
+		// let go by a second click.
+		TestGame.Type("click 28 28", "click Disband");
 		Assert.Empty(Game.World.Parties);
 		Assert.Equal(5, town.Heroes.Count(h => h != null));
+		int logged = Host.Log.Count;
+		TestGame.Type("click 120 28");
+		Assert.DoesNotContain(Host.Log.Skip(logged), l => l.Contains("Exception"));
+		TestGame.Type("click 120 28");
 		TestGame.Type("click Create Party");
 		Assert.Single(Game.World.Parties);
 

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -30,6 +31,16 @@ public class WorldPlayTests
 		Game.World.RemoveShroud(cave.Position, 0, false);
 		TestGame.Type("click " + TestGame.Tile(cave.Position));
 		Assert.Same(cave, ui.SelectedObject);
+
+		// Two parties on the cave: the chooser offers each, and the cave, whose dialog opens.
+		TestGame.Type("click ok");
+		WorldParty party = Game.World.Parties[0];
+		var rogue = (Character)party.Party.Members[1];
+		party.Party.RemoveFromParty(rogue);
+		Game.World.AssembleParty(new Party(6), cave.Position).Party.AddToParty(rogue);
+		party.Position = cave.Position;
+		TestGame.Type("click " + TestGame.Tile(cave.Position), "click " + cave.Name);
+		Assert.Contains(Host.Drawn, d => d.Kind == "TextArea" && d.Text == cave.Description);
 	}
 
 	[Fact]
@@ -75,6 +86,14 @@ public class WorldPlayTests
 		Assert.Equal(gold + 50, Game.World.Resources.Gold);
 		Assert.Equal(hero.Stats.MaxHP, hero.Stats.HP);
 		Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "autosave.xml")));
+
+		// Two places claimed by the void in one turn are shown in turn, then End Turn works again.
+		foreach (Point p in Game.World.Terrain.TileLocations.Where(p => Game.World.FindObject(p) == null && Game.World.Terrain[p] == (byte)TerrainType.Grass).Take(2).ToList())
+			Game.World.AddObject(WorldObject.CreateObject(WorldObjectType.FindType("Void"), p));
+		for (int turn = 0; turn < 10; turn++) Game.World.NextTurn();
+		int day = Game.World.Turn;
+		TestGame.Type("click wait", "frames 800", "click wait", "frames 20");
+		Assert.Equal(day + 2, Game.World.Turn);
 	}
 
 	[Fact]
@@ -104,13 +123,21 @@ public class WorldPlayTests
 		Assert.True(Game.World.Resources.Crystal >= crystal + 5);
 		Assert.DoesNotContain(chest, Game.World.Objects);
 
-		// The thieves guild sells the place of a treasure.
+		// The thieves guild sells the place of a treasure; for 500, one of the first tier, under 300 gold.
 		var guild = WorldObject.CreateObject(WorldObjectType.FindType("Thieves Guild"), party.Position);
 		int gold = Game.World.Resources.Gold, treasures = Game.World.Objects.OfType<TreasureWorldObject>().Count();
 		guild.BeginInteraction(party);
 		TestGame.Type("frames 1", "click 500");
 		Assert.Equal(gold - 500, Game.World.Resources.Gold);
 		Assert.Equal(treasures + 1, Game.World.Objects.OfType<TreasureWorldObject>().Count());
+		Game.World.Resources.Gold += 2500;
+		for (int i = 0; i < 5; i++)
+		{
+			guild.BeginInteraction(party);
+			TestGame.Type("frames 1", "click 500");
+		}
+		Assert.All(Game.World.Objects.OfType<TreasureWorldObject>().Skip(treasures).Select(t => Regex.Match(t.Description, @"(\d+) Gold")),
+			m => Assert.True(!m.Success || int.Parse(m.Groups[1].Value) < 300));
 
 		// A cleared mine yields each turn.
 		MineWorldObject mine = Game.World.Objects.OfType<MineWorldObject>().First();
