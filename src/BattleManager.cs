@@ -174,9 +174,9 @@ public class BattleManager : MonoBehaviour {
 			var attackDir = (int)attackerDirection;
 			// The directions must neighbour each other: they differ by 1, or by 3 for the pair 0
 			// and 3.
-			var leftFlank = (Mathf.Max(confrontDir, attackDir) - Mathf.Min(confrontDir, attackDir)) % 2 == 1;
+			var flanked = (Mathf.Max(confrontDir, attackDir) - Mathf.Min(confrontDir, attackDir)) % 2 == 1;
 
-			if (leftFlank) {
+			if (flanked) {
 				flankCase = 1;
 			}
 
@@ -441,9 +441,9 @@ public class BattleManager : MonoBehaviour {
 					// These handlers are added here and must be removed on both exit paths, in
 					// WaitForUserTarget and in PlayerTargetCancel. Otherwise they pile up on each
 					// targeting.
-					Player.GetComponent<PlayerHud>().OnPlayerSelected += new System.Action<Creature>(PlayerTargetHandler);
-					Player.GetComponent<PlayerHud>().CanPlayerSelect += new System.Func<Creature, bool>(PlayerTargetSelector);
-					Player.GetComponent<PlayerHud>().OnSelectionCancel += new System.Action(PlayerTargetCancel);
+					Player.GetComponent<PlayerHud>().OnPlayerSelected += PlayerTargetHandler;
+					Player.GetComponent<PlayerHud>().CanPlayerSelect += PlayerTargetSelector;
+					Player.GetComponent<PlayerHud>().OnSelectionCancel += PlayerTargetCancel;
 				} else if (m_selectedSkill.Targeting == SkillTargetingMode.All) {
 					m_selectedTargets = new List<Creature>(EnemyParty.LivingMembers);
 					m_selectedTargets.AddRange(PlayerParty.LivingMembers);
@@ -520,9 +520,9 @@ public class BattleManager : MonoBehaviour {
 
 				// Clear status message
 				Player.GetComponent<PlayerHud>().Mode = PlayerHudMode.Default;
-				Player.GetComponent<PlayerHud>().OnPlayerSelected -= new System.Action<Creature>(PlayerTargetHandler);
-				Player.GetComponent<PlayerHud>().CanPlayerSelect -= new System.Func<Creature, bool>(PlayerTargetSelector);
-				Player.GetComponent<PlayerHud>().OnSelectionCancel -= new System.Action(PlayerTargetCancel);
+				Player.GetComponent<PlayerHud>().OnPlayerSelected -= PlayerTargetHandler;
+				Player.GetComponent<PlayerHud>().CanPlayerSelect -= PlayerTargetSelector;
+				Player.GetComponent<PlayerHud>().OnSelectionCancel -= PlayerTargetCancel;
 				MessageLog.ClearStatus();
 
 				// Reset user action
@@ -682,9 +682,9 @@ public class BattleManager : MonoBehaviour {
 	private void PlayerTargetCancel() {
 		// Clear status message
 		Player.GetComponent<PlayerHud>().Mode = PlayerHudMode.Default;
-		Player.GetComponent<PlayerHud>().OnPlayerSelected -= new System.Action<Creature>(PlayerTargetHandler);
-		Player.GetComponent<PlayerHud>().CanPlayerSelect -= new System.Func<Creature, bool>(PlayerTargetSelector);
-		Player.GetComponent<PlayerHud>().OnSelectionCancel -= new System.Action(PlayerTargetCancel);
+		Player.GetComponent<PlayerHud>().OnPlayerSelected -= PlayerTargetHandler;
+		Player.GetComponent<PlayerHud>().CanPlayerSelect -= PlayerTargetSelector;
+		Player.GetComponent<PlayerHud>().OnSelectionCancel -= PlayerTargetCancel;
 		MessageLog.ClearStatus();
 
 		// A cancelled item goes back into the inventory
@@ -737,7 +737,7 @@ public class BattleManager : MonoBehaviour {
 			float y = 0;
 			foreach (var c in EnemyParty.ActiveMembers) {
 				GameUI.Label(new Rect(
-					GameUI.BattleProfileWidth * GameUI.Scale + 4 * 1, 
+					GameUI.BattleProfileWidth * GameUI.Scale + 4, 
 					y, 240 * GameUI.Scale, 32), 
 				             string.Format(c.ClassName + "(" + c.Level + ") : HP {0}/{1} MP {5}/{6} A {2}/D {3}/E {4}", 
 				             c.Stats.HP, c.Stats.MaxHP, c.Stats.Attack, c.Stats.Defense, c.Stats.Dodge, c.Stats.MP, c.Stats.MaxMP));
@@ -753,9 +753,8 @@ public class BattleManager : MonoBehaviour {
 		float Spacing = 2.0f;
 		
 		float IconSize = ButtonSize - Spacing * 2.0f;
-		// The layout uses a 320 by 240 virtual screen. The buttons sit on the bottom row, centred
-		// horizontally.
-		float RowY = 240f - ButtonSize + Spacing;
+		// The buttons sit on the bottom row of the virtual screen, centred horizontally.
+		float RowY = GameUI.ScreenHeight - ButtonSize + Spacing;
 		
 		// The ones below only appear when asking for user input
 		string[] Options = new string[] { "Attack", "Skill", "Item", "Pass" };
@@ -763,7 +762,7 @@ public class BattleManager : MonoBehaviour {
 			GameUI.IconTypes.Attack, GameUI.IconTypes.Skill, GameUI.IconTypes.Item, GameUI.IconTypes.Hourglass };
 		
 		float TotalButton = (Spacing + IconSize) * Options.Length;
-		float StartX = (320f - TotalButton) / 2f;
+		float StartX = (GameUI.ScreenWidth - TotalButton) / 2f;
 		
 		// Phases where user needs to take action
 		if (BattlePhases.WaitForUserAction == m_phase) {

@@ -12,19 +12,19 @@ public class BuffSkill : Skill {
 	public CreatureResistances ResistanceBuffPerLevel;
 
 	/// <summary>
-	/// Counts as a buff if any stat, any of the first 6 attributes or any of the first 7 resistance
-	/// types is positive; mixed values still count as a buff.
+	/// Counts as a buff if any stat, attribute or resistance is positive; mixed values still count as
+	/// a buff.
 	/// </summary>
 	private bool IsBuff(CreatureState buffState, CreatureAttributes buffAttributes, CreatureResistances buffResistance) {
 		if( buffState.Attack > 0 || buffState.Defense > 0 || buffState.Dodge > 0 ) {
 			return true;
 		}
-		for( int i = 0; i < 6; ++i ) {
+		for( int i = 0; i < (int)Attribute.Count; ++i ) {
 			if( buffAttributes.GetAttribute( (Attribute)i ) > 0 ) {
 				return true;
 			}
 		}
-		for( int i = 0; i < 7; ++i ) {		
+		for( int i = 0; i < (int)DamageTypes.Count; ++i ) {		
 			if( buffResistance.GetResistance((DamageTypes)i) > 0 ) {
 				return true;
 			}

@@ -29,7 +29,7 @@ public class DirectDamageSkill : Skill {
 			int min = Mathf.FloorToInt( center * (1 - DamageVariance ) );
 			int max = Mathf.CeilToInt( center * (1 + DamageVariance ) );
 			// The int Range overload excludes max, so damage lies in min..max-1.
-			int random = (int)UnityEngine.Random.Range(min, max);
+			int random = UnityEngine.Random.Range(min, max);
 			int actual = target.Damage( random, DamageType);
 			Debug.Log(string.Format("{0} Dmg {1} ({2}:{3}-{4}) (Base {5} * {6}", Name, actual, random, min, max, center, mod));
 			if( !Silent ) {

@@ -75,9 +75,8 @@ public class EquipmentModifier : ScriptableObject
         // Loaded once on first use. Assets added later are not seen.
         if (s_modifiers == null)
         {
-            var priceMods = System.Array.ConvertAll(Resources.LoadAll("EquipmentModifier", typeof(EquipmentModifier)),
-                                                    o => (EquipmentModifier) o);
-            s_modifiers = priceMods;
+            s_modifiers = System.Array.ConvertAll(Resources.LoadAll("EquipmentModifier", typeof(EquipmentModifier)),
+                                                  o => (EquipmentModifier) o);
         }
         return s_modifiers;
     }

@@ -122,8 +122,7 @@ public class ItemGenerator
     {
         if (s_weapons == null)
         {
-            var weapons = System.Array.ConvertAll(Resources.LoadAll("Items/Weapons", typeof (Weapon)), o => (Weapon)o);
-            s_weapons = weapons;
+            s_weapons = System.Array.ConvertAll(Resources.LoadAll("Items/Weapons", typeof (Weapon)), o => (Weapon)o);
         }
         return s_weapons;
     }
@@ -138,8 +137,7 @@ public class ItemGenerator
     {
         if (s_armor == null)
         {
-            var armor = System.Array.ConvertAll(Resources.LoadAll("Items/Armor", typeof (Armor)), o => (Armor)o);
-            s_armor = armor;
+            s_armor = System.Array.ConvertAll(Resources.LoadAll("Items/Armor", typeof (Armor)), o => (Armor)o);
         }
         return s_armor;
     }
@@ -154,8 +152,7 @@ public class ItemGenerator
     {
         if (s_accessories == null)
         {
-            var accessories = System.Array.ConvertAll(Resources.LoadAll("Items/Accessories", typeof (EquippableItem)), o => (EquippableItem)o);
-            s_accessories = accessories;
+            s_accessories = System.Array.ConvertAll(Resources.LoadAll("Items/Accessories", typeof (EquippableItem)), o => (EquippableItem)o);
         }
         return s_accessories;
     }
@@ -164,8 +161,7 @@ public class ItemGenerator
     {
         if (s_items == null)
         {
-            var items = System.Array.ConvertAll(Resources.LoadAll("Items/Item", typeof(Item)), o => (Item)o);
-            s_items = items;
+            s_items = System.Array.ConvertAll(Resources.LoadAll("Items/Item", typeof(Item)), o => (Item)o);
         }
         return s_items;
     }
@@ -174,8 +170,7 @@ public class ItemGenerator
     {
         if (s_allItems == null)
         {
-            var items = System.Array.ConvertAll(Resources.LoadAll("Items", typeof(Item)), o => (Item)o);
-            s_allItems = items;
+            s_allItems = System.Array.ConvertAll(Resources.LoadAll("Items", typeof(Item)), o => (Item)o);
         }
         return s_allItems;
     }
@@ -276,8 +271,8 @@ public class ItemGenerator
     public static Item GenerateRandomWeapon(int level, float magicChance)
     {
         level = Mathf.Clamp(level, 0, MaxItemLevel);
-        var armor = GetAllItems().Where(i => i.Level == level && i is Weapon);
-        return GenerateRandomItem(level, magicChance, armor);
+        var weapons = GetAllItems().Where(i => i.Level == level && i is Weapon);
+        return GenerateRandomItem(level, magicChance, weapons);
     }
 
     public static Item GenerateRandomItem(int level, float magicChance)

@@ -77,7 +77,7 @@ public class PlayerHud : MonoBehaviour
   void Update ()
   {
     // The turn manager stays paused for as long as a character is open in the inventory.
-    m_turnManager.Paused = m_inventory.SelectedCharacter == null ? false : true;
+    m_turnManager.Paused = m_inventory.SelectedCharacter != null;
     for (int i = 0; i < Party.Members.Count; i++)
     {
       Character c = Party.Members[i] as Character;
@@ -492,24 +492,24 @@ public class PlayerHud : MonoBehaviour
     Mode = PlayerHudMode.Skill;
     // A fresh menu copy is made each time and kept in m_activeMenu so the next mode change
     // destroys it.
-    BattleSkillUI item = Instantiate (SkillMenu) as BattleSkillUI;
-    item.Executor = activePlayer;
+    BattleSkillUI menu = Instantiate (SkillMenu) as BattleSkillUI;
+    menu.Executor = activePlayer;
     // Only adventure skills are listed in adventure mode, world skills everywhere else.
     if (Game.CurrentMode == GameMode.Adventure)
     {
-      item.SkillMode = SkillType.Adventure;
+      menu.SkillMode = SkillType.Adventure;
     }
     else
     {
-      item.SkillMode = SkillType.World;
+      menu.SkillMode = SkillType.World;
     }
-    m_activeMenu = item.gameObject;
-    item.OnUsed += (skill) =>
+    m_activeMenu = menu.gameObject;
+    menu.OnUsed += (skill) =>
     {
       UseSkill (activePlayer, skill, activePlayer.Level, activePlayer, string.Format ("{0} used {1}", activePlayer.Name, skill.Name),
                string.Format ("{0} used {1} on ", activePlayer.Name, skill.Name) + "{0}");
     };
-    item.OnCancel += () =>
+    menu.OnCancel += () =>
     {
       Mode = PlayerHudMode.Default;
     };
@@ -518,18 +518,18 @@ public class PlayerHud : MonoBehaviour
   private void SetItemSelectionMode (Creature activePlayer)
   {
     Mode = PlayerHudMode.Item;
-    BattleItemUI item = Instantiate (ItemMenu) as BattleItemUI;
-    item.Executor = activePlayer;
+    BattleItemUI menu = Instantiate (ItemMenu) as BattleItemUI;
+    menu.Executor = activePlayer;
     if (Game.CurrentMode == GameMode.Adventure)
     {
-      item.ItemFilter = SkillType.Adventure;
+      menu.ItemFilter = SkillType.Adventure;
     }
     else
     {
-      item.ItemFilter = SkillType.World;
+      menu.ItemFilter = SkillType.World;
     }
-    m_activeMenu = item.gameObject;
-    item.OnUsed += (innerItem) =>
+    m_activeMenu = menu.gameObject;
+    menu.OnUsed += (innerItem) =>
     {
       UsableItem usableItem = (UsableItem)innerItem;
       // The item is removed from the inventory before its skill runs; a friend skill still waiting
@@ -541,7 +541,7 @@ public class PlayerHud : MonoBehaviour
       if (Mode == PlayerHudMode.Target)
         OnSelectionCancel += () => Game.Inventory.Add (usableItem);
     };
-    item.OnCancel += () =>
+    menu.OnCancel += () =>
     {
       Mode = PlayerHudMode.Default;
     };

@@ -59,8 +59,7 @@ public class Skill : ScriptableObject {
 		if( null == s_skills )
 		{
 			// From the Resources folder get all Skills
-			Skill[] skills = Array.ConvertAll( Resources.LoadAll( "Skills", typeof(Skill) ), o => (Skill)o );
-			s_skills = skills;
+			s_skills = Array.ConvertAll( Resources.LoadAll( "Skills", typeof(Skill) ), o => (Skill)o );
 		}
 		return s_skills;
 	}
@@ -101,7 +100,7 @@ public class Skill : ScriptableObject {
 		}
 			
 		if( spawn ) {
-			Transform action = Instantiate( (Transform)effect ) as Transform;
+			Transform action = Instantiate( effect ) as Transform;
 			// Ground effects are put at height 0.
 			if( actionTarget == BattleActionTarget.TargetGround || actionTarget == BattleActionTarget.TargetGroundOnly ) {
 				position.y = 0;
