@@ -56,15 +56,14 @@ public class Dungeon : MonoBehaviour
     /// Places a collapsed node at the average of its points. Larger groups are drawn higher: 0.75
     /// plus 0.03 per point.
     /// </summary>
-    private Vector3 GetCollpasedNodePosition(MapGraph.MapNode node)
+    private Vector3 GetCollapsedNodePosition(MapGraph.MapNode node)
     {
         Point sum = node.Points[0];
         for (int i = 1; i < node.Points.Count; i++)
         {
             sum += node.Points[i];
         }
-        Vector3 pos = new Vector3(sum.X / (float)node.Points.Count, 0.75f + node.Points.Count * 0.03f, Height - 1 - sum.Y / (float)node.Points.Count);
-        return pos;
+        return new Vector3(sum.X / (float)node.Points.Count, 0.75f + node.Points.Count * 0.03f, Height - 1 - sum.Y / (float)node.Points.Count);
     }
 
 	private Vector3 GetNodePosition(MapGraph.MapNode node)
@@ -76,8 +75,7 @@ public class Dungeon : MonoBehaviour
 		}
 		// The same averaging as the collapsed version, but the height grows faster: 0.5 plus 0.05
 		// per point.
-		Vector3 pos = new Vector3(sum.X / (float)node.Points.Count, 0.5f + node.Points.Count * 0.05f, Height - 1 - sum.Y / (float)node.Points.Count);
-		return pos;
+		return new Vector3(sum.X / (float)node.Points.Count, 0.5f + node.Points.Count * 0.05f, Height - 1 - sum.Y / (float)node.Points.Count);
 	}
 
 	private void OnDrawGizmos()
@@ -272,7 +270,7 @@ public class Dungeon : MonoBehaviour
                     first = false;
                 }
                 Gizmos.color = col;
-                Vector3 pos = GetCollpasedNodePosition(node);
+                Vector3 pos = GetCollapsedNodePosition(node);
                 foreach(Point p in node.Points)
                 {
                     Vector3 ppos = new Vector3(p.X, 0.5f, Height - 1 - p.Y);
@@ -286,7 +284,7 @@ public class Dungeon : MonoBehaviour
 			bool first = true;
 			foreach(MapGraph.MapNode node in m_map.Graph.CollapsedNodes)
 			{
-                Vector3 pos = GetCollpasedNodePosition(node);
+                Vector3 pos = GetCollapsedNodePosition(node);
                 float size = 0.5f;
                 Color col = Color.white;
                 switch (node.Type)
@@ -316,7 +314,7 @@ public class Dungeon : MonoBehaviour
 				Gizmos.color = wireCol;
                 foreach (MapGraph.MapNode next in node.Edges)
                 {
-                    Vector3 nextPos = GetCollpasedNodePosition(next);
+                    Vector3 nextPos = GetCollapsedNodePosition(next);
                     Gizmos.DrawLine(pos, nextPos);
                 }
 				
@@ -578,7 +576,7 @@ public class Dungeon : MonoBehaviour
 
 
         BlockGridManager bgm = GetComponent<BlockGridManager>();
-		bgm.Visibility = Array.ConvertAll(XmlReaderEx.Read<byte[]>(reader), b=>(b==0 ? false : true));
+		bgm.Visibility = Array.ConvertAll(XmlReaderEx.Read<byte[]>(reader), b => b != 0);
 
         reader.ReadEndElement();
 
@@ -1272,21 +1270,21 @@ public class Dungeon : MonoBehaviour
 		party.Party.AddToParty(monster);
 		
 		Transform pc = party.transform;
-        Transform monterInstance = Instantiate(monsterType.Monster, pc.position, pc.rotation) as Transform;
+        Transform monsterInstance = Instantiate(monsterType.Monster, pc.position, pc.rotation) as Transform;
 		
 		// Sprite width grows with how far the monster's level exceeds its class level. A
 		// difference of 1 or less gives 0.02, and 7 or more gives 0.05. The sprite is raised by
 		// scale.z × 5, which is 0.1 to 0.25, to keep its base in place.
 		int powerScore = monster.Level - monster.MonsterClass.Level;
 		Vector3 scale = Vector3.Lerp(new Vector3(0.02f, 1.00f, 0.02f), new Vector3(0.05f, 1.00f, 0.05f), Mathf.Clamp01((powerScore-1)/6.0f));
-		monterInstance.localScale = Vector3.one;
-		Transform monsterSprite = monterInstance.GetChild(0);
-		Vector3 monspritepos = monterInstance.GetChild(0).localPosition;
+		monsterInstance.localScale = Vector3.one;
+		Transform monsterSprite = monsterInstance.GetChild(0);
+		Vector3 spritePosition = monsterInstance.GetChild(0).localPosition;
 		monsterSprite.localScale = scale;
-		monspritepos.y = scale.z * 5 + monspritepos.y;
-		monsterSprite.localPosition = monspritepos;
+		spritePosition.y = scale.z * 5 + spritePosition.y;
+		monsterSprite.localPosition = spritePosition;
 		
-        SpriteAnimator anim = monterInstance.GetComponent<SpriteAnimator>();
+        SpriteAnimator anim = monsterInstance.GetComponent<SpriteAnimator>();
         anim.PrefixFront = monsterType.SpritePrefix;
         // An empty side or rear prefix falls back to the front prefix.
         anim.PrefixSide = monsterType.SpritePrefixSide == "" ? monsterType.SpritePrefix : monsterType.SpritePrefixSide;
@@ -1295,13 +1293,13 @@ public class Dungeon : MonoBehaviour
         monster.BattleRow = slot.Row;
         monster.BattlePosition = slot.Position;
 
-        monterInstance.parent = party.transform;
-		MonsterController mc = monterInstance.GetComponent<MonsterController>();
+        monsterInstance.parent = party.transform;
+		MonsterController mc = monsterInstance.GetComponent<MonsterController>();
 		mc.Creature = monster;
 		mc.SingleRow = slot.SingleRow;
-		monterInstance.localPosition = mc.PartyPosition(monster.BattleRow, monster.BattlePosition);
-		monterInstance.rotation = Quaternion.identity;
-		monster.Object = monterInstance.gameObject;
+		monsterInstance.localPosition = mc.PartyPosition(monster.BattleRow, monster.BattlePosition);
+		monsterInstance.rotation = Quaternion.identity;
+		monster.Object = monsterInstance.gameObject;
 		return monster;
 	}
 	

@@ -211,14 +211,14 @@ public class MonsterController : MonoBehaviour
         }
 
         Transform player = Dungeon.Instance.Player.GetComponent<GridTransform>().transform;
-        Transform forward = transform.parent.GetComponent<GridTransform>().transform;
+        Transform party = transform.parent.GetComponent<GridTransform>().transform;
         
-        int adir = (int)forward.GetComponent<GridTransform>().Direction;
-        int bdir = (int)player.GetComponent<GridTransform>().Direction;
+        int partyDir = (int)party.GetComponent<GridTransform>().Direction;
+        int playerDir = (int)player.GetComponent<GridTransform>().Direction;
         
         // The facing difference between monster and player gives the sprite angle. For example,
         // opposite facings give 0, the same facing gives 2, and a turn of 270 gives 1.
-        int result = Mathf.Abs(bdir-adir);
+        int result = Mathf.Abs(playerDir-partyDir);
         
         Direction = Mathf.Abs(2-result);
 
@@ -298,7 +298,6 @@ public class MonsterController : MonoBehaviour
 		int numAvailBehaviors = availableBehaviours.Count();
 		// Null means no behaviour applies this turn.
 		if(numAvailBehaviors == 0) return null;
-		MonsterBehaviour result = RandomEx.FromArray(availableBehaviours);
-		return result;
+		return RandomEx.FromArray(availableBehaviours);
 	}
 }

@@ -97,7 +97,7 @@ public class SummonTrap : InteractiveObject
 		List<Point> locations = new List<Point>();
 		// The grid Y axis is flipped against the map, so row = Height-1-Y. For example, with
 		// Height 10, Y=2 maps to row 7.
-		Point gridPos = new Point((int)m_gridTransform.Position.X, dungeon.Height - 1 - (int)m_gridTransform.Position.Y);
+		Point gridPos = new Point(m_gridTransform.Position.X, dungeon.Height - 1 - m_gridTransform.Position.Y);
 		
 		Debug.Log("SUMMON At : " + gridPos + " (" + m_gridTransform.Position + ")");
 		
