@@ -65,8 +65,8 @@ public class Building : IXmlSerializable
       // This is drawn in immediate-mode GUI, so the button only appears on the frames this method
       // is called.
       if (GameUI.Button(
-        320 - GameUI.ButtonWidth - GameUI.ButtonSpacing,
-        240 - GameUI.ButtonHeight * 2 - GameUI.ButtonSpacing * 2,
+        GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing,
+        GameUI.ScreenHeight - GameUI.ButtonHeight * 2 - GameUI.ButtonSpacing * 2,
         "Upgrade"))
       {
         ui.UpgradeBuilding(this);
@@ -75,8 +75,8 @@ public class Building : IXmlSerializable
 
     // OK
     if (GameUI.Button(
-      320 - GameUI.ButtonWidth - GameUI.ButtonSpacing,
-      240 - GameUI.ButtonHeight * 1 - GameUI.ButtonSpacing * 1,
+      GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing,
+      GameUI.ScreenHeight - GameUI.ButtonHeight * 1 - GameUI.ButtonSpacing * 1,
       GameUI.IconTypes.Ok))
     {
       return true;
@@ -201,7 +201,7 @@ public class BuildingTownHall : Building
       {
         if (GameUI.Button(
           GameUI.ButtonSpacing,
-          240 - GameUI.ButtonHeight * 1 - GameUI.ButtonSpacing * 1,
+          GameUI.ScreenHeight - GameUI.ButtonHeight * 1 - GameUI.ButtonSpacing * 1,
           "Upgrade"))
         {
           ui.UpgradeBuilding(this);
@@ -513,8 +513,8 @@ public class BuildingStore : Building
     if (CanUpgrade())
     {
       if (GameUI.Button(
-        320 - GameUI.ButtonWidth - GameUI.ButtonSpacing,
-        240 - GameUI.ButtonHeight * 2 - GameUI.ButtonSpacing * 2,
+        GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing,
+        GameUI.ScreenHeight - GameUI.ButtonHeight * 2 - GameUI.ButtonSpacing * 2,
         "Upgrade"))
       {
         // After a successful upgrade only the new level's items are appended, so the lower levels
@@ -559,8 +559,8 @@ public class BuildingStore : Building
     if (CanUpgrade())
     {
       if (GameUI.Button(
-        320 - GameUI.ButtonWidth - GameUI.ButtonSpacing,
-        240 - GameUI.ButtonHeight * 2 - GameUI.ButtonSpacing * 2,
+        GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing,
+        GameUI.ScreenHeight - GameUI.ButtonHeight * 2 - GameUI.ButtonSpacing * 2,
         "Upgrade"))
       {
         if (ui.UpgradeBuilding(this))

@@ -20,12 +20,12 @@ public class CameraRatioEnforcer : MonoBehaviour
     {
         // Only whole-number scales are used, so the 320x240 image stays pixel-exact. Below 320x240
         // the scale is zero.
-        int ratioX = Screen.width / 320;
-        int ratioY = Screen.height / 240;
+        int ratioX = Screen.width / (int)GameUI.ScreenWidth;
+        int ratioY = Screen.height / (int)GameUI.ScreenHeight;
         int height = Mathf.Min(ratioX, ratioY);
 
-        float normW = (320.0f * height) / Screen.width;
-        float normH = (240.0f * height) / Screen.height;
+        float normW = (GameUI.ScreenWidth * height) / Screen.width;
+        float normH = (GameUI.ScreenHeight * height) / Screen.height;
         float normX = (1.0f - normW) * 0.5f;
         float normY = (1.0f - normH) * 0.5f;
 

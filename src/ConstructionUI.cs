@@ -83,7 +83,7 @@ public class ConstructionUI : BuildingDialogUI
 		}
 		
 		// Draw OK button
-		if (GameUI.Button(320.0f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240.0f-GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok))
+		if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight-GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok))
 		{
 			// Fire done
 			if (OnDone != null)

@@ -882,8 +882,7 @@ public class GameUI : MonoBehaviour
 	
 	public static bool Button( Rect r, IconTypes icon )
 	{	
-		bool result = false;
-		result = GUI.Button( r, string.Empty );
+		bool result = GUI.Button( r, string.Empty );
 		
 		if( result ){ Click(); }
 		

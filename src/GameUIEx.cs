@@ -45,7 +45,7 @@ public class HeaderColumn
 			case "Value":
 				// Sell value is a third of the price, truncated by integer division: a price of
 				// 100 shows as 33.
-				return string.Format(@"{0,5}", (int)(item.Price / 3));
+				return string.Format(@"{0,5}", item.Price / 3);
 			case "ATK":
 				if (item is EquippableItem)
 				{
@@ -251,7 +251,7 @@ public class GameUIEx : MonoBehaviour {
 		}
 		else
 		{
-			firstItem = (int)GUI.VerticalScrollbar(new Rect(baseArea.xMax + Padding, baseArea.y + HeaderHeight, ScrollBarWidth, baseArea.height - HeaderHeight), (float)firstItem, 1f, 0f, Mathf.Max(0, inventory.Count - maxVisibleItems + 1));
+			firstItem = (int)GUI.VerticalScrollbar(new Rect(baseArea.xMax + Padding, baseArea.y + HeaderHeight, ScrollBarWidth, baseArea.height - HeaderHeight), firstItem, 1f, 0f, Mathf.Max(0, inventory.Count - maxVisibleItems + 1));
 			// Upper bound allows scrolling one row past the last full page, e.g. 10 items with 4
 			// visible gives offsets 0 to 7; a list shorter than the box stays at 0.
 			firstItem = Mathf.Clamp(firstItem, 0, Mathf.Max(0, inventory.Count - maxVisibleItems + 1));

@@ -237,7 +237,7 @@ public class GuildUI
 	{
 		GameUI.Setup();
 		
-		GUI.Box(new Rect(0, 0, 320, 240), string.Empty);
+		GUI.Box(new Rect(0, 0, GameUI.ScreenWidth, GameUI.ScreenHeight), string.Empty);
 		
 		// Party area
 		Rect partyRect = new Rect(PartyX, PartyY, 2 * GameUI.ProfileWidth + 1 * GameUI.ProfilePadding, 3 * GameUI.ProfileHeight + 2 * GameUI.ProfilePadding);
@@ -298,7 +298,7 @@ public class GuildUI
 		
 		// Draw OK button; the building's own controls (the hall's Upgrade) close it the same way
 		// when they return true.
-		if (GameUI.Button(320.0f - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240.0f - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok)
+		if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok)
 			|| (OnGuiCallback != null && OnGuiCallback()))
 		{
 			// Establish the party

@@ -178,7 +178,7 @@ public class MainMenu : MonoBehaviour
 		{
 			MainMenuGUI();
 
-			if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Settings))
+			if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Settings))
 			{
 				// The menu disables itself while the settings menu is open; OnDone re-enables it
 				// and destroys that menu.
@@ -249,7 +249,7 @@ public class MainMenu : MonoBehaviour
 			FlowController.Instance.SaveSlot = saveSlot;
 			Mode = UIMode.SetupGame;
 		}
-		if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - GameUI.ButtonHeight - GameUI.ButtonSpacing * 3, GameUI.IconTypes.Cancel))
+		if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing * 3, GameUI.IconTypes.Cancel))
 		{
 			Mode = UIMode.Main;
 		}
@@ -263,7 +263,7 @@ public class MainMenu : MonoBehaviour
 		// Scrollbar range is 0 to minSize+1 with thumb size 1, so values run from 0 to minSize and
 		// the cast truncates to a whole enum value.
 		m_gameWorldSize = (GameWorldSize)(int)GUI.HorizontalScrollbar(WorldSizeSliderRect, (float)m_gameWorldSize, 1f, 0f, (int)minSize+1);
-		if (GameUI.Button(320 - (GameUI.ButtonWidth + GameUI.ButtonSpacing), 240 - GameUI.ButtonHeight - GameUI.ButtonSpacing * 3, GameUI.IconTypes.World))
+		if (GameUI.Button(GameUI.ScreenWidth - (GameUI.ButtonWidth + GameUI.ButtonSpacing), GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing * 3, GameUI.IconTypes.World))
 		{
 			FlowController.Instance.WorldSettings = new GameWorldSettings {
 				Id = UnityEngine.Random.Range(0, int.MaxValue),
@@ -271,7 +271,7 @@ public class MainMenu : MonoBehaviour
 			};
 			Application.LoadLevel("Game");
 		}
-		if (GameUI.Button(320 - (GameUI.ButtonWidth + GameUI.ButtonSpacing) * 2, 240 - GameUI.ButtonHeight - GameUI.ButtonSpacing * 3, GameUI.IconTypes.Cancel))
+		if (GameUI.Button(GameUI.ScreenWidth - (GameUI.ButtonWidth + GameUI.ButtonSpacing) * 2, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing * 3, GameUI.IconTypes.Cancel))
 		{
 			// Cancelling clears the slot picked in NewGame so a later start does not reuse it.
 			FlowController.Instance.LoadGame = false;
@@ -289,7 +289,7 @@ public class MainMenu : MonoBehaviour
 			FlowController.Instance.SaveSlot = saveSlot;
 			Application.LoadLevel("Game");
 		}
-		if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - GameUI.ButtonHeight - GameUI.ButtonSpacing * 3, GameUI.IconTypes.Cancel))
+		if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing * 3, GameUI.IconTypes.Cancel))
 		{
 			Mode = UIMode.Main;
 		}

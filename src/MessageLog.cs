@@ -113,14 +113,14 @@ public class MessageLog : MonoBehaviour
 			// FadeStart 2 and Lifetime 4 give 0.5 at age 3.
 			float fade = 1 - Mathf.Clamp01((Time.time - msg.Time - FadeStart) / (Lifetime - FadeStart));
 			GUI.color = new Color(msg.Color.r, msg.Color.g, msg.Color.b, fade);
-			GameUI.Label(new Rect(pos.x, pos.y, 320, LineHeight), msg.Text);
+			GameUI.Label(new Rect(pos.x, pos.y, GameUI.ScreenWidth, LineHeight), msg.Text);
 		}
 
 		GUI.color = Color.white;
 
 		if (m_statusMessage != null)
 		{
-			GameUI.CenteredLabel(320/2, 240/2, m_statusMessage.Text);
+			GameUI.CenteredLabel(GameUI.ScreenWidth/2, GameUI.ScreenHeight/2, m_statusMessage.Text);
 		}
 	}
 }

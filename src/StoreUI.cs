@@ -153,7 +153,7 @@ public class StoreUI : BuildingDialogUI
             m_selectedInventoryItem = item;
         }, item => true, null);
 
-        if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok))
+        if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok))
         {
             if (OnDone != null)
                 OnDone();
@@ -165,12 +165,12 @@ public class StoreUI : BuildingDialogUI
         // one set.
         if (m_selectedStoreItem != -1)
         {
-            if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ButtonSpacing, "Buy"))
+            if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ButtonSpacing, "Buy"))
                 BuySelectedItem();
         }
         else if (m_selectedInventoryItem != -1)
         {
-            if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ButtonSpacing, "Sell"))
+            if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ButtonSpacing, "Sell"))
                 SellSelectedItem();
         }
 
@@ -416,7 +416,7 @@ public class TabbedStoreUI : BuildingDialogUI
             m_selectedInventoryItem = item;
         }, item => true, null);
 
-        if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok))
+        if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Ok))
         {
             if (OnDone != null)
                 OnDone();
@@ -426,12 +426,12 @@ public class TabbedStoreUI : BuildingDialogUI
 
         if (m_selectedStoreItem != -1)
         {
-            if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ButtonSpacing, "Buy"))
+            if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ButtonSpacing, "Buy"))
                 BuySelectedItem();
         }
         else if (m_selectedInventoryItem != -1)
         {
-            if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ButtonSpacing, "Sell"))
+            if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ButtonSpacing, "Sell"))
                 SellSelectedItem();
         }
 

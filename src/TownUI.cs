@@ -75,7 +75,7 @@ public class TownUI : MonoBehaviour
 
     void DrawDefaultGUI()
     {
-        if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.World))
+        if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.World))
         {
             Game.SetMode(GameMode.World);
             return;
@@ -83,7 +83,7 @@ public class TownUI : MonoBehaviour
 
         // Counts inventory items named exactly "Orb Fragment"; all of them are handed in at once.
         int fragments = Game.Inventory.Sum(i => i.name == "Orb Fragment" ? 1 : 0);
-        if (fragments > 0 && GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - GameUI.ButtonHeight * 2 - GameUI.ButtonSpacing*2, "Add Fragment"))
+        if (fragments > 0 && GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - GameUI.ButtonHeight * 2 - GameUI.ButtonSpacing*2, "Add Fragment"))
         {
             Town.NumFragments += fragments;
             Game.Inventory.RemoveAll(i => i.name == "Orb Fragment");
@@ -100,7 +100,7 @@ public class TownUI : MonoBehaviour
         GameUI.Setup();
 
         GUI.depth = DrawOrder;
-        GameUI.CenteredLabel(320 / 2, 16, Town.Name);
+        GameUI.CenteredLabel(GameUI.ScreenWidth / 2, 16, Town.Name);
         DrawTownStats();
 
         switch (m_mode)

@@ -85,7 +85,7 @@ public class World
         TileCosts[(int)TerrainType.Swamp] = 3;
         TileCosts[(int)TerrainType.Hills] = 3;
         TileCosts[(int)TerrainType.Mountains] = 4;
-        TileCosts[(int)TerrainType.Void] = 255;
+        TileCosts[(int)TerrainType.Void] = PathFinder.Impassable;
 
         TileCostsWater = new byte[(int)TerrainType.Void + 1];
         TileCostsWater[(int)TerrainType.Water] = 2;
@@ -95,7 +95,7 @@ public class World
         TileCostsWater[(int)TerrainType.Swamp] = 6;
         TileCostsWater[(int)TerrainType.Hills] = 6;
         TileCostsWater[(int)TerrainType.Mountains] = 6;
-        TileCostsWater[(int)TerrainType.Void] = 255;
+        TileCostsWater[(int)TerrainType.Void] = PathFinder.Impassable;
     }
 
     public int Width
@@ -122,7 +122,7 @@ public class World
         WorldGeneratorSettings wgSettings = new WorldGeneratorSettings(settings.WorldSize);
         // The world id is the seed, so the same settings give the same terrain.
         wgSettings.Seed = settings.Id;
-        Terrain = WorldGenerator.Generate2(wgSettings); // map of TerrainType
+        Terrain = WorldGenerator.GenerateTerrain(wgSettings); // map of TerrainType
 
         Debug.LogWarning("World Generate Terrain" + sw.ElapsedMilliseconds);
 
@@ -232,8 +232,8 @@ public class World
 
 
         Party party = new Party(6);
-        ClassManager cm = GameObject.Find("Game").GetComponent<ClassManager>() as ClassManager;
-        PortraitManager pm = GameObject.Find("Game").GetComponent<PortraitManager>() as PortraitManager;
+        ClassManager cm = GameObject.Find("Game").GetComponent<ClassManager>();
+        PortraitManager pm = GameObject.Find("Game").GetComponent<PortraitManager>();
         party.AddToParty(Character.CreatePlayer(cm.FindClass("Fighter"), 1, pm.CreateSettings("Human", "Male", "Fighter")), 0);
         party.AddToParty(Character.CreatePlayer(cm.FindClass("Rogue"), 1, pm.CreateSettings("Human", "Male", "Rogue")), 1);
         party.AddToParty(Character.CreatePlayer(cm.FindClass("Priest"), 1, pm.CreateSettings("Human", "Male", "Priest")), 2);

@@ -11,7 +11,7 @@ public static class WorldGenerator
     /// An island of land fading to water and then the void at its edges, from layered value noise
     /// seeded by settings.Seed; the same seed gives the same terrain.
     /// </summary>
-    public static TileMap Generate2(WorldGeneratorSettings settings)
+    public static TileMap GenerateTerrain(WorldGeneratorSettings settings)
     {
         Random.seed = settings.Seed;
         TileMap map = new TileMap(settings.Width, settings.Height);

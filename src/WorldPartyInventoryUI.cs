@@ -64,7 +64,7 @@ public class WorldPartyInventoryUI : MonoBehaviour
 			bool active = member != null;
 
 			// draw the profile				
-			if (GameUI.DrawBattleProfile(member, (i % 2) * (320.0f - GameUI.BattleProfileWidth), GameUI.BattleProfileHeight * col, active))
+			if (GameUI.DrawBattleProfile(member, (i % 2) * (GameUI.ScreenWidth - GameUI.BattleProfileWidth), GameUI.BattleProfileHeight * col, active))
 				{
 				// deselect
 				if (member.Active)
@@ -91,7 +91,7 @@ public class WorldPartyInventoryUI : MonoBehaviour
 				}
 			}
 
-		if (GameUI.Button(320.0f - GameUI.ButtonSpacing - GameUI.ButtonWidth - GameUI.BattleProfileWidth, 0.0f, GameUI.IconTypes.Ok))
+		if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonSpacing - GameUI.ButtonWidth - GameUI.BattleProfileWidth, 0.0f, GameUI.IconTypes.Ok))
 			{
 			if (OnDone != null)
 				OnDone("Ok");

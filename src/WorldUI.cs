@@ -397,7 +397,7 @@ public class WorldUI : MonoBehaviour
 
 				// GameUI mouse coordinates are on a 320 by 240 virtual canvas, while the Input
 				// checks use real screen pixels.
-				if (GameUI.MousePosition.x > 320 - ScrollBorderSize)
+				if (GameUI.MousePosition.x > GameUI.ScreenWidth - ScrollBorderSize)
 				{
 					if (Input.mousePosition.x < Screen.width)
 						scrolling_east = true;
@@ -409,7 +409,7 @@ public class WorldUI : MonoBehaviour
 						scrolling_north = true;
 				}
 
-				if (GameUI.MousePosition.y > 240 - ScrollBorderSize)
+				if (GameUI.MousePosition.y > GameUI.ScreenHeight - ScrollBorderSize)
 				{
 					if (Input.mousePosition.y < Screen.height)
 						scrolling_south = true;
@@ -629,7 +629,7 @@ public class WorldUI : MonoBehaviour
 			}
 
 			if (not_moved)
-				GameUI.Label(GameUI.ButtonWidth * 2, 240 - GameUI.ButtonHeight * 2 + 12, "Click End Turn if Done");
+				GameUI.Label(GameUI.ButtonWidth * 2, GameUI.ScreenHeight - GameUI.ButtonHeight * 2 + 12, "Click End Turn if Done");
 		}
 
 		if (Mode == UIMode.PartyMovement || Mode == UIMode.ShowViewPoints)
@@ -648,7 +648,7 @@ public class WorldUI : MonoBehaviour
 			else
 				options = GameUI.ButtonOptions.Normal;
 		}
-		if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Hourglass, options))
+		if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - GameUI.ButtonHeight - GameUI.ButtonSpacing, GameUI.IconTypes.Hourglass, options))
 		{
 			m_showEndTurnHelp = false;
 			BeginNextTurn();
@@ -656,14 +656,14 @@ public class WorldUI : MonoBehaviour
 		}
 
 		// AUTOMOVE
-		if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 2, GameUI.IconTypes.Move, auto_move_enabled))
+		if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 2, GameUI.IconTypes.Move, auto_move_enabled))
 		{
 			AutoMove();
 			return;
 		}
 
 		// SETTINGS
-		if (GameUI.Button(320 - GameUI.ButtonWidth - GameUI.ButtonSpacing, 240 - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 3, GameUI.IconTypes.Settings))
+		if (GameUI.Button(GameUI.ScreenWidth - GameUI.ButtonWidth - GameUI.ButtonSpacing, GameUI.ScreenHeight - (GameUI.ButtonHeight + GameUI.ButtonSpacing) * 3, GameUI.IconTypes.Settings))
 		{
 			// Disables this screen while the menu is open; OnDone turns it back on.
 			this.enabled = false;
@@ -709,7 +709,7 @@ public class WorldUI : MonoBehaviour
 		}
 
 		float xPos = GameUI.ButtonSpacing;
-		float yPos = 240 - GameUI.ButtonSpacing - GameUI.ProfileHeight;
+		float yPos = GameUI.ScreenHeight - GameUI.ButtonSpacing - GameUI.ProfileHeight;
 		foreach(WorldParty party in Game.World.Parties)
 		{
 			Rect r = new Rect(xPos, yPos, GameUI.ProfileWidth, GameUI.ProfileHeight);
@@ -765,7 +765,7 @@ public class WorldUI : MonoBehaviour
 		else if ( Mode == UIMode.PartySelected)
 		{
 			if (m_showMoveHelp)
-				GameUI.Label(GameUI.ButtonWidth * 2, 240 - GameUI.ButtonHeight * 2, "Right Click To Move");
+				GameUI.Label(GameUI.ButtonWidth * 2, GameUI.ScreenHeight - GameUI.ButtonHeight * 2, "Right Click To Move");
 
 			if (m_selectedParty == null || m_selectedParty.Party == null || m_selectedParty.Party.IsEmpty )
 			{
@@ -788,7 +788,7 @@ public class WorldUI : MonoBehaviour
 			}
 
 			xPos = GameUI.ButtonSpacing;
-			yPos = 240 - GameUI.ProfileHeight - GameUI.ButtonSpacing * 2 - GameUI.ButtonHeight;
+			yPos = GameUI.ScreenHeight - GameUI.ProfileHeight - GameUI.ButtonSpacing * 2 - GameUI.ButtonHeight;
 
 			// draw object icon
 			List<WorldEntity> list = SelectAllEntities(SelectedParty.Position);
@@ -907,7 +907,7 @@ public class WorldUI : MonoBehaviour
 			Vector2 c = m_renderer.TileCenterToScreen(start) / GameUI.Scale;
 
 			// Entries sit evenly on a 40-unit circle. With 3 entities they are 120 degrees apart.
-			float dA = (2f * Mathf.PI) / (float)m_multiselectedEntities.Count;
+			float dA = (2f * Mathf.PI) / m_multiselectedEntities.Count;
 			float r = 40f;
 			float mw = GameUI.ButtonWidth;
 			float mh = GameUI.ButtonHeight;
@@ -979,7 +979,7 @@ public class WorldUI : MonoBehaviour
 		{
 			for (int x = 0; x < world.Width; x++)
 			{
-				Color c = colors[(int)world.Terrain[x, y]];
+				Color c = colors[world.Terrain[x, y]];
 				map.SetPixel(x*2, y, c);
 				map.SetPixel(x*2+1, y, c);
 			}

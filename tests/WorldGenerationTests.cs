@@ -41,9 +41,9 @@ public class WorldMapTests
 	public void TheSameSeedGivesTheSameTerrainAndAnotherSeedAnother()
 	{
 		var settings = new WorldGeneratorSettings(GameWorldSize.Small) { Seed = 42 };
-		TileMap a = WorldGenerator.Generate2(settings), b = WorldGenerator.Generate2(settings);
+		TileMap a = WorldGenerator.GenerateTerrain(settings), b = WorldGenerator.GenerateTerrain(settings);
 		settings.Seed = 43;
-		TileMap c = WorldGenerator.Generate2(settings);
+		TileMap c = WorldGenerator.GenerateTerrain(settings);
 
 		Assert.Equal(a.Data, b.Data);
 		Assert.NotEqual(a.Data, c.Data);
@@ -55,7 +55,7 @@ public class WorldMapTests
 	{
 		for (int seed = 0; seed < 5; seed++)
 		{
-			TileMap map = WorldGenerator.Generate2(new WorldGeneratorSettings(GameWorldSize.Small) { Seed = seed });
+			TileMap map = WorldGenerator.GenerateTerrain(new WorldGeneratorSettings(GameWorldSize.Small) { Seed = seed });
 			Point town = WorldGenerator.PlaceTown(map);
 			Assert.True(Land(map, town));
 			Assert.Equal(6, map.Neighbours(town).Count);
@@ -66,7 +66,7 @@ public class WorldMapTests
 	[Fact]
 	public void PlacesOfInterestAreFreeLandThatThePartyCanReach()
 	{
-		TileMap map = WorldGenerator.Generate2(new WorldGeneratorSettings(GameWorldSize.Small) { Seed = 3 });
+		TileMap map = WorldGenerator.GenerateTerrain(new WorldGeneratorSettings(GameWorldSize.Small) { Seed = 3 });
 		Point town = WorldGenerator.PlaceTown(map);
 		var objects = new WorldObject[map.Width, map.Height];
 		Point taken = map.Neighbours(town)[0];
